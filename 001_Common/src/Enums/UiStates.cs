@@ -1,0 +1,12 @@
+namespace Common.Enums
+{
+    /// <summary>
+    /// The first member, Running, is the default value.
+    /// </summary>
+    public enum UiStates
+    {
+        Running,
+        Shutdown,
+        StartPending,
+    }
+}

@@ -1,0 +1,17 @@
+namespace PELRAVEL.EL.AgentRegistration.Cli;
+
+public interface IAgent
+{
+    /// <summary>
+    /// The Guid is the agent id returned by the identity service.
+    /// </summary>
+    Task<(AgentRegistrationStatus, Guid, CertificateData)> RegisterAgent(NewAgentDto newAgent);
+    Task<(AgentRegistrationStatus, Guid)> RevokeAgent(Guid agentId);
+}
+
+public enum AgentRegistrationStatus
+{
+    Ok = 0,
+    Unauthorized = 1,
+    Failed = 2,
+}

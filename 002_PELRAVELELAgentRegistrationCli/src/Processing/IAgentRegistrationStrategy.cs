@@ -1,0 +1,24 @@
+using PELRAVEL.EL.AgentRegistration.Cli.Models.Responses;
+
+namespace PELRAVEL.EL.AgentRegistration.Cli.Processing;
+
+public interface IAgentRegistrationStrategy
+{
+    /// <summary>
+    /// Steps run in order: register, sign, install the certificate, then complete registration.
+    /// </summary>
+    Task<AddAgentResponseInternal?> RegisterAgent(NewAgentDto newAgent, string csr);
+
+    Task<SignAgentResponseInternal?> SignAgent(
+        NewAgentDto newAgent,
+        AddAgentResponseInternal addAgentResponse,
+        string csr);
+
+    (string, string) InstallCertificate(string certificate, byte[] rsaBytes);
+
+    Task<CompleteAgentRegistrationResponseInternal?> CompleteAgentRegistration(
+        NewAgentDto newAgent,
+        AddAgentResponseInternal addAgentResponse,
+        string certificate,
+        string thumbprint);
+}
