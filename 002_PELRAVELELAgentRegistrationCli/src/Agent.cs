@@ -3,6 +3,7 @@ using PELRAVEL.EL.AgentRegistration.Cli.Models.Responses;
 using Microsoft.Extensions.Logging;
 using PELRAVEL.EL.AgentRegistration.Cli.Processing;
 using PELRAVEL.EL.AgentManagement.Client.Exceptions;
+using PELRAVEL.EL.AgentRegistration.Cli.Configuration;
 
 namespace PELRAVEL.EL.AgentRegistration.Cli;
 
@@ -60,9 +61,9 @@ public class Agent : IAgent
         (string certificateThumbprint, string certificateNotAfter) installCertificateResponse,
         CompleteAgentRegistrationResponseInternal completeAgentRegistrationResponse)
     {
-        // With NoImport the caller gets no thumbprint or serial number even though the certificate
+        // With import disabled the caller gets no thumbprint or serial number even though the certificate
         // was installed.
-        if (newAgentDto.ImportCertificateMode == ImportCertificateMode.NoImport) return null;
+        if (newAgentDto.ImportCertificateMode == ImportCertificateMode.Disabled) return null;
 
         return new CertificateData(installCertificateResponse.certificateThumbprint,
             completeAgentRegistrationResponse.CertificateSerialNumber);

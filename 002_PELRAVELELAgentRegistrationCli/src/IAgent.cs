@@ -5,8 +5,8 @@ public interface IAgent
     /// <summary>
     /// The Guid is the agent id returned by the identity service.
     /// </summary>
-    Task<(AgentRegistrationStatus, Guid, CertificateData)> RegisterAgent(NewAgentDto newAgent);
-    Task<(AgentRegistrationStatus, Guid)> RevokeAgent(Guid agentId);
+    Task<(AgentRegistrationStatus status, Guid agentId, CertificateData certificateData)> RegisterAgent(NewAgentDto newAgent);
+    Task<(AgentRegistrationStatus status, Guid agentId)> RevokeAgent(Guid agentId);
 }
 
 public enum AgentRegistrationStatus

@@ -5,9 +5,12 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Configuration;
 /// </summary>
 public sealed class Configuration
 {
-    public RetryPolicySettings? RetryPolicySettings { get; set; }
-    
-    public Uri? BaseUri { get; set; }
+    public RetryPolicySettings RetryPolicySettings { get; set; } = new();
+
+    /// <summary>
+    /// Must be set before use; the initializer only silences the nullable warning.
+    /// </summary>
+    public Uri BaseUri { get; set; } = null!;
     
     public Guid AgencyId { get; set; }
     
@@ -17,13 +20,16 @@ public sealed class Configuration
     
     public IdentityManagerType IdentityManagerType { get; set; }
 
-    public RegistrationConfiguration? RegistrationConfig { get; set; }
+    public RegistrationConfiguration RegistrationConfig { get; set; } = new();
 
-    public RevokeConfiguration? RevokeConfig { get; set; }
+    public RevokeConfiguration RevokeConfig { get; set; } = new();
     
     public bool IsDebug { get; set; }
 
-    public string? CsrTemplate { get; set; }
+    /// <summary>
+    /// Read only for Vmex, where it is the subject detail sent for CSR creation.
+    /// </summary>
+    public string CsrTemplate { get; set; } = null!;
 
     /// <summary>
     /// AgencyId is required only for Vmex; every other type passes even with an empty Guid.

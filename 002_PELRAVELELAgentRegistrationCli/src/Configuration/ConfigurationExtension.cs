@@ -5,7 +5,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Configuration;
 [ExcludeFromCodeCoverage]
 public static class ConfigurationExtension
 {
-    public static string GetCertificateDetails(Configuration configuration)
+    public static string GetCertificateDetails(this Configuration configuration)
     {
         // Vmex uses the whole CSR template; every other type uses only the import common name,
         // which can be null.

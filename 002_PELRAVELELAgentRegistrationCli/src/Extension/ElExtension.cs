@@ -50,6 +50,7 @@ public static class ElExtension
         // Unlike the cloud path, no installation package is read; the certificate comes from the
         // local machine by common name.
         services.BaseEl(config, true);
+        services.AddScoped<IIdentity, VmelIdentity>();
         services.AddScoped<IAgentRegistrationStrategy, OnPremAgentRegistrationStrategy>();
         services.AddSingleton<ICertificateProvider>(new LocalMachineCertificateProvider(config.CertificateCommonName));
         services.AddSingleton<ISubjectNameProvider, DefaultSubjectNameProvider>();

@@ -24,7 +24,7 @@ internal class InstallationPackageExtractor
         this.certificateFileProcessor = certificateFileProcessor;
     }
 
-    public async Task<Configuration> OverrideConfiguration(Configuration configuration)
+    public async Task<Configuration.Configuration> OverrideConfiguration(Configuration.Configuration configuration)
     {
         // The package is opened anew for each call, so each read validates it again and holds the
         // file only for that call.

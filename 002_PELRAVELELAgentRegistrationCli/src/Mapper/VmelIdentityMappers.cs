@@ -24,7 +24,7 @@ public class VmelIdentityMappers
 			CorrelationId = c.CorrelationId,
 			FriendlyName = c.Body.FriendlyName,
 			MachineName = c.Body.MachineName,
-			AgentType = c.Body.AgentType, 
+			AgentType = (Models.AgentType)(byte)c.Body.AgentType, 
 			InstalledOn = c.Body.InstalledOn, 
 			Status = c.Body.Status.ToString()
 		};

@@ -1,3 +1,4 @@
+using PELRAVEL.EL.AgentRegistration.Cli.Configuration;
 using PELRAVEL.EL.AgentRegistration.Cli.Csr;
 using PELRAVEL.EL.AgentRegistration.Cli.Models;
 using PELRAVEL.EL.AgentRegistration.Cli.Models.Requests;
@@ -131,7 +132,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing
 
         private AgentCsrResponse GetCsr(NewAgentDto newAgentDto)
         {
-            if (newAgentDto.ImportCertificateMode == ImportCertificateModeEnm.DoNotImport)
+            if (newAgentDto.ImportCertificateMode == ImportCertificateMode.Disabled)
                 return null;
 
             return _agentCsrProvider.GetCsr(new AgentCsrRequest { CsrDetails = newAgentDto.CertificateDetails });
@@ -141,6 +142,6 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing
         /// With import off no serial number is reported, even if one was passed in.
         /// </summary>
         private static string GetCertificateSerialNumber(NewAgentDto newAgentDto, string certificateSerialNumber) =>
-            newAgentDto.ImportCertificateMode == ImportCertificateModeEnm.DoNotImport ? null : certificateSerialNumber;
+            newAgentDto.ImportCertificateMode == ImportCertificateMode.Disabled ? null : certificateSerialNumber;
     }
 }

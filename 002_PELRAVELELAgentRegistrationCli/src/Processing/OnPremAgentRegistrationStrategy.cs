@@ -22,7 +22,7 @@ public class OnPremAgentRegistrationStrategy : IAgentRegistrationStrategy
     /// <summary>
     /// Both tuple values are always null here, so callers must accept a null serial number and CSR.
     /// </summary>
-    public (string? certificateSerialNumber, string? csr) InstallCertificate(string code, byte[]? content = null)
+    public (string?, string?) InstallCertificate(string code, byte[]? content = null)
     {
         // In on-prem mode we don't create CSR here
         return (null, null);

@@ -66,6 +66,15 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing.Vmex
             return await ExecuteAsync<CompleteAgentRegistrationResponseInternal>(request, HttpStatusCode.OK); 
         }
 
+        public async Task<ResponseBase> DeleteAgent(Guid agentId, string correlationId = null, bool force = false)
+        {
+            var request = CreateRequest($"api/agent-management/agent/{agentId}", HttpMethod.Delete, correlationId);
+            using var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+            var responseCorrelationId = GetCorrelationId(response);
+            await ValidateResponse(request, response, new[] { HttpStatusCode.NoContent }, responseCorrelationId);
+            return new ResponseBase { CorrelationId = responseCorrelationId };
+        }
+
         private static HttpRequestMessage CreateRequest(string url, HttpMethod method, string correlationId, HttpContent content = null)
         {
             var request = new HttpRequestMessage(method, url)

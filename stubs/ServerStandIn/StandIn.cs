@@ -1,0 +1,30 @@
+namespace ServerStandIn;
+
+/// <summary>
+/// Builds the stand-in web application; tests start it in-process on a free loopback port.
+/// </summary>
+public static class StandIn
+{
+    public const string CorrelationIdHeader = "x-pelravel-correlation-id";
+
+    public static WebApplication Create(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        builder.Services.AddSingleton(new AgentManagementState(builder.Configuration["AccessCode"] ?? string.Empty));
+        var app = builder.Build();
+
+        // The correlation id comes back on every response.
+        app.Use(async (context, next) =>
+        {
+            if (context.Request.Headers.TryGetValue(CorrelationIdHeader, out var correlationId))
+            {
+                context.Response.Headers[CorrelationIdHeader] = correlationId;
+            }
+            await next();
+        });
+
+        app.MapAgentManagement(app.Services.GetRequiredService<AgentManagementState>());
+        return app;
+    }
+}
