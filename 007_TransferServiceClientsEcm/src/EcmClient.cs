@@ -56,7 +56,7 @@ public class EcmClient : IEcmClient
 
     /// <summary>
     /// Uploads the recording event's metadata zip as a multipart form and returns the status the
-    /// service reports. A 204 reply counts as Created, and its body is never read.
+    /// service reports. A 204 reply counts as Incomplete (its assets are still to come), and its body is never read.
     /// </summary>
     public async Task<RecordingEventStatus> UploadRecordingEventMetadataAsync(string serialNumber, string reid, FileDescriptor fileDescriptor, IFileProgressTracker progressTracker, string transferHash, Guid deviceId)
     {
@@ -101,7 +101,7 @@ public class EcmClient : IEcmClient
         // parse.
         if (result.StatusCode == HttpStatusCode.NoContent)
         {
-            return RecordingEventStatus.Created;
+            return RecordingEventStatus.Incomplete;
         }
 
         var r = await DeserializeResponseAsync<RecordingEventResponse>(result);

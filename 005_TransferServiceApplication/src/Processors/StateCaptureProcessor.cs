@@ -107,29 +107,29 @@ namespace TransferService.Application.Processors
                 _logger.LogInformation("State capture uploading");
                 var name = Path.GetFileNameWithoutExtension(path: stateCapture.FileDescriptor.Name);
                 StateCaptureAsset? stateCaptureAsset = await _ecmClient.CreateStateCaptureAsync(
-                    name: name,
+                    fileName: name,
                     deviceId: stateCapture.GetDeviceId(),
                     deviceSerialNumber: stateCapture.DeviceSerial);
 
-                // The file is uploaded only for a newly created asset; for any other status the
+                // The file is uploaded only for a newly created (Pending) asset; for any other status the
                 // upload is skipped and the status file is still fetched.
-                if (stateCaptureAsset is { Status: StateCaptureStatus.Created })
+                if (stateCaptureAsset is { Status: StateCaptureStatus.Pending })
                 {
                     _statusTracker.TotalFiles = 1;
                     IFileProgressTracker progressTracker =
                         _progressTrackerFactory.CreateFileProgressTracker(
-                            fileNumber: stateCapture.Index,
-                            fileSizeKb: stateCapture.FileDescriptor.Size);
+                            fileIndex: stateCapture.Index,
+                            fileSizeInKilobytes: stateCapture.FileDescriptor.Size);
 
                     // Upload file
                     await _ecmClient.UploadStateCaptureFileAsync(
                         stateCapture: stateCapture,
-                        id: stateCaptureAsset.Id,
+                        stateCaptureId: stateCaptureAsset.Id,
                         progressTracker: progressTracker);
 
                     _statusTracker.CompleteFileTransfer(
-                        fileNumber: stateCapture.Index,
-                        fileSizeKb: stateCapture.FileDescriptor.Size);
+                        number: stateCapture.Index,
+                        kiloBytesTransferred: stateCapture.FileDescriptor.Size);
                 }
 
                 // Status file retrieval is reported as one of one for each capture.

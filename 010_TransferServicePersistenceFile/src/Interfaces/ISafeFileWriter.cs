@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 namespace TransferService.Persistence.File.Interfaces
 {
-    [ExcludeFromCodeCoverage]
     internal interface ISafeFileWriter
     {
         Task WriteAsyncWithRetry(string path, Stream stream, Action<ulong> progressReporting = null);
