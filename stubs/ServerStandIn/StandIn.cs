@@ -12,6 +12,7 @@ public static class StandIn
         var builder = WebApplication.CreateBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.AddSingleton(new AgentManagementState(builder.Configuration["AccessCode"] ?? string.Empty));
+        builder.Services.AddSingleton(new EcmState(builder.Configuration["DataFolder"]));
         var app = builder.Build();
 
         // The correlation id comes back on every response.
@@ -25,6 +26,7 @@ public static class StandIn
         });
 
         app.MapAgentManagement(app.Services.GetRequiredService<AgentManagementState>());
+        app.MapEcm(app.Services.GetRequiredService<EcmState>());
         return app;
     }
 }

@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json;
 
@@ -48,7 +49,8 @@ public class TestDrive
     {
         var folder = Path.Combine(DevicePath(serial), "recordingEvents", reid);
         Directory.CreateDirectory(folder);
-        var files = new List<object> { FileEntry(folder, reid + ".json.zip", Content("metadata-" + reid, 128)) };
+        var metadata = Zip(reid + ".json", JsonSerializer.Serialize(new { reid, assets = assetSizes.Select((_, i) => $"asset{i}.mp4") }));
+        var files = new List<object> { FileEntry(folder, reid + ".json.zip", metadata) };
         for (var i = 0; i < assetSizes.Length; i++)
         {
             var content = Content($"{reid}-asset-{i}", assetSizes[i] ?? 16);
@@ -95,6 +97,26 @@ public class TestDrive
     {
         File.WriteAllBytes(Path.Combine(folder, name), content);
         return new { filename = name, transferHash = Sha256(content) };
+    }
+
+    /// <summary>
+    /// A zip with one entry, as the devices pack metadata and the ECM its status files.
+    /// </summary>
+    public static byte[] Zip(string entryName, string content)
+    {
+        using var memory = new MemoryStream();
+        using (var archive = new ZipArchive(memory, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open()))
+        {
+            writer.Write(content);
+        }
+        return memory.ToArray();
+    }
+
+    public static string ReadZip(string path)
+    {
+        using var archive = ZipFile.OpenRead(path);
+        return new StreamReader(archive.Entries[0].Open()).ReadToEnd();
     }
 
     private static byte[] Content(string seed, int size) =>
