@@ -15,6 +15,7 @@ using UsbDriveTransferAgent.Tests.Helpers;
 
 namespace UsbDriveTransferAgent.Tests.Service;
 
+[Collection(DeviceCacheCollection.Name)]
 public class EcmClientTests : IClassFixture<StandInFixture>
 {
     private readonly StandInFixture _standIn;
