@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using TransferService.Application.Constants;
-using TransferService.Application.Exceptions;
 using TransferService.Application.Interfaces.Application.Processors;
 using TransferService.Application.Interfaces.Infrastructure;
 using TransferService.Application.Interfaces.Presentation.Status;
@@ -50,24 +49,7 @@ namespace TransferService.Application.Processors
             }
         }
 
-        /// <summary>
-        /// One device's failure is logged and the next goes on; a transient failure or a removed
-        /// drive stops the run.
-        /// </summary>
-        private async Task RunForDevice(string serialNumber, Func<Task> action)
-        {
-            try
-            {
-                await action();
-            }
-            catch (Exception e) when (e is not TransientEcmAvailabilityErrorException)
-            {
-                if (_statusTracker.CurrentUsbDrive.Disconnected)
-                {
-                    throw new ProcessAbortedException($"Removal of drive \"{_statusTracker.CurrentUsbDrive.DriveRoot}\" detected.");
-                }
-                _logger.LogWarning(e, "Public key exchange failed for device {serialNumber}.", serialNumber);
-            }
-        }
+        private Task RunForDevice(string serialNumber, Func<Task> action) =>
+            PerDeviceStep.RunAsync(_statusTracker, _logger, serialNumber, action);
     }
 }

@@ -4,7 +4,8 @@ namespace UsbDriveTransferAgent.Tests.Helpers;
 
 /// <summary>
 /// A test double of any interface: records every call, keeps what properties were set to, and
-/// answers from a handler named after the method, else with the return type's default.
+/// answers from a handler named after the method, else from its Target, else with the return
+/// type's default.
 /// </summary>
 public class Fake<T> : DispatchProxy where T : class
 {
@@ -15,6 +16,8 @@ public class Fake<T> : DispatchProxy where T : class
     public Dictionary<string, Func<object[], object>> Handlers { get; } = new();
 
     public T Object => (T)(object)this;
+
+    public T Target { get; set; }
 
     public static Fake<T> Create() => (Fake<T>)(object)DispatchProxy.Create<T, Fake<T>>();
 
@@ -33,6 +36,7 @@ public class Fake<T> : DispatchProxy where T : class
         }
         if (method.Name.StartsWith("get_") && _properties.TryGetValue(method.Name[4..], out var value)) return value;
         if (Handlers.TryGetValue(method.Name, out var handler)) return handler(args);
+        if (Target != null) return method.Invoke(Target, args);
         return Default(method.ReturnType);
     }
 
