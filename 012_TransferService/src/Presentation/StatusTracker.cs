@@ -129,12 +129,12 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
     public void StartEventUpload()
     {
         this.SetProcessType(ProcessType.Upload);
-        Status.EntityType = EntityType.Event;
+        Status.EntityType = EntityType.RecordingEvent;
     }
 
     public void StartEventStatusFileRetrieval(int totalFiles, int currentNumber)
     {
-        this.StartStatusFileRetrieval(totalFiles, currentNumber, EntityType.EventStatus);
+        this.StartStatusFileRetrieval(totalFiles, currentNumber, EntityType.RecordingEventStatus);
     }
 
     public void RefreshStatusDownloadProgress(int retryCount, int finishedAttempt)
@@ -151,7 +151,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
     public void StartNextEvent()
     {
         this.SetProcessType(ProcessType.Upload);
-        Status.EntityType = EntityType.Event;
+        Status.EntityType = EntityType.RecordingEvent;
         Status.TotalEntities = 0;
         Status.ProgressPercentage = 0;
         Status.CurrentFiles = new List<FileStatus>();
@@ -163,7 +163,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
         // Firmware downloads are not tied to a USB drive, so the drive letter and sizes are
         // cleared.
         this.Status.DriveLetter = string.Empty;
-        this.SetProcessType(ProcessType.FirmwareDownload);
+        this.SetProcessType(ProcessType.SeamlessUpgrade);
         Status.EntityType = EntityType.Firmware;
         Status.ProgressPercentage = 0;
         Status.TransferSizeKb = 0;
@@ -175,7 +175,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
 
     public void CompleteFirmwareDownload()
     {
-        this.SetProcessType(ProcessType.None);
+        this.SetProcessType(ProcessType.Idle);
     }
 
     public void UpsertFileTransfer(int number, int progress, long latestBytesTransferred, DateTime timestamp)
@@ -254,7 +254,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
 
     public void ServerConnected()
     {
-        Status.Server = ServerState.Online;
+        Status.Server = ServerState.Connected;
     }
 
     public void ServerOffline()
@@ -282,7 +282,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
                     // A re-listed item that had finished, or was in progress with no known size,
                     // takes the new size before being marked pending again.
                     if (found.Status == UploadStatus.Uploaded ||
-                        (found.Status == UploadStatus.InProgress && found.SizeInKiloBytes == 0))
+                        (found.Status == UploadStatus.Uploading && found.SizeInKiloBytes == 0))
                     {
                         found.SizeInKiloBytes = recEvent.SizeInKiloBytes;
                     }
@@ -341,12 +341,11 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
             found.Status = status switch
             {
                 Application.Enumerations.UploadStatus.Pending => UploadStatus.Pending,
+                Application.Enumerations.UploadStatus.Uploading => UploadStatus.Uploading,
                 Application.Enumerations.UploadStatus.Uploaded => UploadStatus.Uploaded,
-                Application.Enumerations.UploadStatus.Failed => UploadStatus.Failed,
-                // That should never happen, but for whatever reason we get NotFound in the status file we will not remove it, but stop uploading it.
-                Application.Enumerations.UploadStatus.NotFound => UploadStatus.Failed,
-                Application.Enumerations.UploadStatus.Corrupted => UploadStatus.Corrupted,
-                Application.Enumerations.UploadStatus.Moved => UploadStatus.Moved,
+                Application.Enumerations.UploadStatus.Error => UploadStatus.Error,
+                Application.Enumerations.UploadStatus.Suspended => UploadStatus.Suspended,
+                Application.Enumerations.UploadStatus.Aborted => UploadStatus.Aborted,
                 _ => UploadStatus.Pending
             };
         }
@@ -454,15 +453,14 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
         var found = StateCaptures.Find(e => e.FileName == fileName);
         if (found != null)
         {
-            // Corrupted has no own arm here, so it falls to the default and shows as Pending.
             found.Status = status switch
             {
                 Application.Enumerations.UploadStatus.Pending => UploadStatus.Pending,
+                Application.Enumerations.UploadStatus.Uploading => UploadStatus.Uploading,
                 Application.Enumerations.UploadStatus.Uploaded => UploadStatus.Uploaded,
-                Application.Enumerations.UploadStatus.Failed => UploadStatus.Failed,
-                // That should never happen, but for whatever reason we get NotFound in the status file we will not remove it, but stop uploading it.
-                Application.Enumerations.UploadStatus.NotFound => UploadStatus.Failed,
-                Application.Enumerations.UploadStatus.Moved => UploadStatus.Moved,
+                Application.Enumerations.UploadStatus.Error => UploadStatus.Error,
+                Application.Enumerations.UploadStatus.Suspended => UploadStatus.Suspended,
+                Application.Enumerations.UploadStatus.Aborted => UploadStatus.Aborted,
                 _ => UploadStatus.Pending
             };
         }

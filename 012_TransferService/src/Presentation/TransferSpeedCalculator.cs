@@ -151,8 +151,8 @@ public class TransferSpeedCalculator : ITransferSpeedCalculator
         decimal uploadSpeed = default;
         decimal downloadSpeed = default;
 
-        // The other event gets 0, so only the active direction shows a speed; for None or firmware
-        // download both are 0.
+        // The other event gets 0, so only the active direction shows a speed; for Idle or
+        // a seamless upgrade both are 0.
         if (_processType == ProcessType.Upload)
         {
             uploadSpeed = speed;

@@ -104,7 +104,7 @@ namespace TransferService.Presentation
                         shutdown = true;
                         _logger.LogInformation("UI is shutting down gracefully. UI restart will be prevented");
                     }
-                    if (temp == nameof(UiStates.NextStepsStarted))
+                    if (temp == nameof(UiStates.StartPending))
                     {
                         _logger.LogInformation("Installer expects UI to start. UI restart will be allowed");
                     }

@@ -43,7 +43,7 @@ public class TestDrive
 
     /// <summary>
     /// An event folder with its metadata and assets; a null asset size lists the asset in
-    /// files.json without writing its file.
+    /// files.json without writing its file, a negative one lists it in the metadata alone.
     /// </summary>
     public string AddEvent(string serial, string reid, bool critical = false, params int?[] assetSizes)
     {
@@ -53,6 +53,7 @@ public class TestDrive
         var files = new List<object> { FileEntry(folder, reid + ".json.zip", metadata) };
         for (var i = 0; i < assetSizes.Length; i++)
         {
+            if (assetSizes[i] < 0) continue;
             var content = Content($"{reid}-asset-{i}", assetSizes[i] ?? 16);
             files.Add(assetSizes[i] is null
                 ? new { filename = $"asset{i}.mp4", transferHash = Sha256(content) }
