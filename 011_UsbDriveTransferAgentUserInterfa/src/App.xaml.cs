@@ -79,9 +79,9 @@ public partial class App : Application
                                if (rMessage == "CloseUI")
                                {
                                    Log.Logger.Information("CloseUi received. Shutting down.");
-                                   _host.Services.GetRequiredService<IUiStateProvider>().UiState = UiStates.CloseRequested;
+                                   _host.Services.GetRequiredService<IUiStateProvider>().UiState = UiStates.Shutdown;
                                    // Leaves a little over a second between publishing
-                                   // CloseRequested and shutting down.
+                                   // Shutdown and shutting down.
                                    Thread.Sleep(1100);
                                    Log.Logger.Information("Shutting down UI.");
                                    // Shutdown is posted to the UI dispatcher because this runs on
@@ -112,8 +112,8 @@ public partial class App : Application
             Log.Logger.Information("Starting Transfer Agent UI");
             // Lets code not created by the container look the provider up by this key.
             Current.Properties["IServiceProvider"] = _host.Services;
-            _ =_host.Services.GetRequiredService<IProcessStatusClient>().Start();
-            _ = _host.Services.GetRequiredService<IUiStateProvider>().Start();
+            _host.Services.GetRequiredService<IProcessStatusClient>().Start();
+            _host.Services.GetRequiredService<IUiStateProvider>().Start();
             _= _host.Services.GetRequiredService<MainWindow>().Activate();
             StartCloseMessageListenerThread();
         }

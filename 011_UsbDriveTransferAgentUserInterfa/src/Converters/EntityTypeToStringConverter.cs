@@ -21,9 +21,8 @@ namespace UsbDriveTransferAgent.UserInterface.Converters
             {
                 var text = e switch
                 {
-                    EntityType.Step => "step",
-                    EntityType.Event => "event",
-                    EntityType.EventStatus => "event status",
+                    EntityType.RecordingEvent => "event",
+                    EntityType.RecordingEventStatus => "event status",
                     EntityType.StateCapture => "state capture",
                     EntityType.StateCaptureStatus => "state capture status",
                     _ => entityType.ToString(),

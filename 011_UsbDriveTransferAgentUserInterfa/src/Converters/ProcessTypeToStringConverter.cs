@@ -24,7 +24,7 @@ namespace UsbDriveTransferAgent.UserInterface.Converters
                 var text = p switch
                 {
                     ProcessType.Upload => "Uploading",
-                    ProcessType.Retrieve => "Retrieving",
+                    ProcessType.Download => "Retrieving",
                     ProcessType.SeamlessUpgrade => "Seamless Upgrade",
                     _ => processType.ToString(),
                 };

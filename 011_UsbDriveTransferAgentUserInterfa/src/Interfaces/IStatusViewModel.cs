@@ -5,7 +5,7 @@ namespace UsbDriveTransferAgent.UserInterface.Interfaces
     using Common.Contracts;
 
     /// <summary>
-    /// Holds the status detail, which is reset to Unreachable whenever the pipe is lost.
+    /// Holds the status detail, which is reset to an Unknown server whenever the pipe is lost.
     /// </summary>
     public interface IStatusViewModel
     {

@@ -144,7 +144,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
             // is unreachable.
             _statusVm.ProcessStatus = new ProcessStatus
             {
-                Server = ServerState.Unreachable
+                Server = ServerState.Unknown
             };
         }
     }

@@ -27,8 +27,8 @@ namespace UsbDriveTransferAgent.UserInterface.Services
         public UiStateProvider(ILogger<UiStateProvider> logger)
         {
             _logger = logger;
-            // Until something assigns UiState, the watchdog receives Unknown.
-            UiState = UiStates.Unknown;
+            // Until something assigns UiState, the watchdog receives Running.
+            UiState = UiStates.Running;
         }
 
         public UiStates UiState { get; set; }
