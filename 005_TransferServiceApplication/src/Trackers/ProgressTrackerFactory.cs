@@ -24,14 +24,14 @@ public class ProgressTrackerFactory : IProgressTrackerFactory
 
     public IEventStatusProgressTracker CreateEventStatusProgressTracker(int totalFiles, int currentNumber)
     {
-        var tracker = new EventStatusProgressTracker(_statusTracker);
+        var tracker = new StatusFileProgressTracker(_statusTracker);
         tracker.StartEventStatusFileRetrieval(totalFiles, currentNumber);
         return tracker;
     }
 
     public IStateCaptureStatusProgressTracker CreateStateCaptureStatusProgressTracker(int totalFiles, int currentNumber)
     {
-        var tracker = new StateCaptureStatusProgressTracker(_statusTracker);
+        var tracker = new StatusFileProgressTracker(_statusTracker);
         tracker.StartStateCaptureStatusFileRetrieval(totalFiles, currentNumber);
         return tracker;
     }
