@@ -208,7 +208,7 @@ public class TransferServiceJobTests : IAsyncLifetime
         foreach (var reid in new[] { "CUT-1", "CUT-2", "CUT-3" }) staged.AddEvent("SN1", reid, false, 100, -1);
         // Only a drive that arrives after the monitor started is followed to its removal; the
         // monitor starts in the background once the host has started.
-        await Task.Delay(1000);
+        await Task.Delay(2000);
 
         var drive = PlugIn(staged);
         await WaitUntil(() => Ecm.RecordingEvents.ContainsKey("CUT-1"));
