@@ -36,7 +36,8 @@ namespace TransferService.Application.Processors
 
             foreach (var publicKey in publicKeys)
             {
-                await RunForDevice(publicKey.DeviceSerial, () => _ecmClient.UploadDvrPublicKeyFileAsync(publicKey));
+                await PerDeviceStep.RunAsync(_statusTracker, _logger, publicKey.DeviceSerial,
+                    () => _ecmClient.UploadDvrPublicKeyFileAsync(publicKey));
             }
         }
 
@@ -45,11 +46,9 @@ namespace TransferService.Application.Processors
             foreach (var device in devices ?? new TransferableEntityList<DeviceRegistration>())
             {
                 var fullPathToSave = Path.Combine(root, DirectoryNames.Dvr, device.SerialNumber, FileNames.ELPublicKeyZip);
-                await RunForDevice(device.SerialNumber, () => _ecmClient.DownloadELPublicKeyAsync(fullPathToSave, device.SerialNumber));
+                await PerDeviceStep.RunAsync(_statusTracker, _logger, device.SerialNumber,
+                    () => _ecmClient.DownloadELPublicKeyAsync(fullPathToSave, device.SerialNumber));
             }
         }
-
-        private Task RunForDevice(string serialNumber, Func<Task> action) =>
-            PerDeviceStep.RunAsync(_statusTracker, _logger, serialNumber, action);
     }
 }
