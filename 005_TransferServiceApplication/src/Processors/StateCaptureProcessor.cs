@@ -71,7 +71,7 @@ namespace TransferService.Application.Processors
                 // rather than attempted, so the loop finishes quickly.
                 if (_statusTracker.CurrentUsbDrive.Disconnected)
                 {
-                    _statusTracker.UpdateEventList(stateCaptures[i].FileDescriptor.Name, UploadStatus.Aborted);
+                    _statusTracker.UpdateStateCaptureList(stateCaptures[i].FileDescriptor.Name, UploadStatus.Aborted);
                     continue;
                 }
 
@@ -158,7 +158,7 @@ namespace TransferService.Application.Processors
                 // pulled drive is reported as aborted, not rethrown.
                 if (_statusTracker.CurrentUsbDrive.Disconnected)
                 {
-                    _statusTracker.UpdateEventList(stateCapture.FileDescriptor.Name, UploadStatus.Aborted);
+                    _statusTracker.UpdateStateCaptureList(stateCapture.FileDescriptor.Name, UploadStatus.Aborted);
                 }
                 else if (e is TransientEcmAvailabilityErrorException)
                 {

@@ -9,6 +9,7 @@ using TransferService.Application.Models.TransferableEntities;
 using TransferService.Application.Models.TransferableEntities.Devices;
 using TransferService.Application.Models.TransferableEntities.PublicKeys;
 using TransferService.Application.Models.TransferableEntities.RecordingEvents;
+using TransferService.Application.Models.TransferableEntities.StateCaptures;
 using TransferService.Application.Processors;
 using TransferService.Application.Trackers;
 using UsbDriveTransferAgent.Tests.Helpers;
@@ -123,15 +124,19 @@ public class ApplicationProcessorTests
     [Fact]
     public async Task DriveRemovedMidRunAbortsTheRest()
     {
-        _ecm.Handlers[nameof(IEcmClient.UploadRecordingEventMetadataAsync)] = _ =>
+        _ecm.Handlers[nameof(IEcmClient.CreateStateCaptureAsync)] = _ =>
         {
             _driveDisconnected(this, new UsbDriveInfo("E:"));
-            return Task.FromException<RecordingEventStatus>(new IOException("drive gone"));
+            return Task.FromException<StateCaptureAsset>(new IOException("drive gone"));
         };
+        var captures = new TransferableEntityList<StateCapture>();
+        foreach (var name in new[] { "C1", "C2", "C3" }) captures.Add(new StateCapture { DeviceSerial = "SN1", FileDescriptor = new FileDescriptor(1, $"/drive/{name}.zip") });
 
-        await Assert.ThrowsAsync<ProcessAbortedException>(() => EventsProcessor().UploadRecordingEventsAsync(List(Event("R1"), Event("R2"))));
+        await Assert.ThrowsAsync<ProcessAbortedException>(() => new StateCaptureProcessor(NullLogger<StateCaptureProcessor>.Instance, _ecm.Object,
+            _status.Object, _fileSystem.Object, new ProgressTrackerFactory(_status.Object)).UploadStateCapturesAsync(captures));
 
-        Assert.Equal(new Dictionary<string, UploadStatus> { ["R1"] = UploadStatus.Aborted, ["R2"] = UploadStatus.Aborted }, FinalEventStatuses());
+        Assert.Equal(new[] { ("C1.zip", UploadStatus.Aborted), ("C2.zip", UploadStatus.Aborted), ("C3.zip", UploadStatus.Aborted) },
+            _status.CallsTo(nameof(IStatusTracker.UpdateStateCaptureList)).GroupBy(a => (string)a[0]).Select(g => (g.Key, (UploadStatus)g.Last()[1])));
     }
 
     [Fact]
