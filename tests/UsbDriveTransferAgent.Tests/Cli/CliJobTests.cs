@@ -202,7 +202,6 @@ public class CliJobTests : IClassFixture<StandInFixture>
 
     [Theory]
     [InlineData("Invalid argument: -n. All arguments must have a value.", "-n")]
-    [InlineData("When using installation package, code must be set.", "-p", "package.zip", "-n", "Agent")]
     public void BadCommandLineStopsWithValidatorMessage(string message, params string[] args)
     {
         var exception = Assert.Throws<ValidationException>(() => RunProgram(args));

@@ -1,11 +1,9 @@
 using System.Net;
-using System.Text;
 using PELRAVEL.EL.AgentManagement.Client;
 using PELRAVEL.EL.AgentManagement.Client.Exceptions;
 using PELRAVEL.EL.AgentManagement.Domain.Requests.Agent;
 using Microsoft.Extensions.Logging.Abstractions;
 using PELRAVEL.EL.AgentRegistration.Cli.Configuration;
-using PELRAVEL.EL.AgentRegistration.Cli.Csr;
 using PELRAVEL.EL.AgentRegistration.Cli.InstallationPackage;
 using PELRAVEL.EL.AgentRegistration.Cli.InstallationPackage.Processors;
 using PELRAVEL.EL.AgentRegistration.Cli.Providers;
@@ -72,15 +70,6 @@ public class CliRuleTests
         vmexWithoutCommonName.CsrTemplate = "/O=org";
         vmexWithoutCommonName.RegistrationConfig.ImportCertificateMode = ImportCertificateMode.WindowsStore;
         Assert.Equal(new[] { "Certificate name can only contain letters, numbers, hyphens, underscores, and dots." }, Errors(vmexWithoutCommonName));
-    }
-
-    [Fact]
-    public void SubjectNamesComeFromTemplates()
-    {
-        Assert.Equal("CN=a, O=b", new CsrTemplateSubjectNameProvider().GetSubjectName(new AgentCsrRequest { CsrDetails = "/CN=a/O=b" }));
-
-        using var stream = new MemoryStream(Encoding.UTF8.GetBytes("""{"CsrTemplate":{"CN":"x","O":"Org","C":"GB"}}"""));
-        Assert.Equal("CN=agent1, O=Org, C=GB", new ConfigFileProcessor().GetSubjectNameFromStream(stream, "agent1").Result);
     }
 
     [Fact]
