@@ -1,3 +1,4 @@
+// Stand-in for the agent-management API that the registration CLI calls.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

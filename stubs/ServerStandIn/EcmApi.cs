@@ -1,3 +1,4 @@
+// Stand-in for the ECM API that the transfer service uploads to and downloads from.
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -206,7 +207,7 @@ public static class EcmApi
         {
             var folder = Path.Combine(state.DataFolder, "firmware");
             return Directory.Exists(folder)
-                ? Directory.GetFiles(folder, "*.crypt").Select(Path.GetFileNameWithoutExtension).Max(StringComparer.Ordinal)
+                ? Directory.GetFiles(folder, "*.crypt").Select(Path.GetFileNameWithoutExtension).MaxBy(Version.Parse)
                 : null;
         }
     }

@@ -1,3 +1,4 @@
+// Stand-in for the agent-management and ECM servers: builds the one web application that serves both.
 namespace ServerStandIn;
 
 /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for the Windows USB drives and WMI events the service watches: one folder per drive.
 using System.Management;
 using TransferService.Os.Windows;
 using TransferService.Os.Windows.Wrappers;

@@ -1,3 +1,4 @@
+// Stand-in for the Windows LocalMachine certificate store the service reads its client certificate from.
 using System.Security.Cryptography.X509Certificates;
 using TransferService.Certificte;
 

@@ -1,3 +1,4 @@
+// Stand-in for the Windows service host: builds the service with the Windows-only parts replaced.
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;

@@ -85,11 +85,10 @@ namespace TransferService.Application.Processors
             try
             {
                 _logger.LogInformation("Recording event {reid} uploading", recordingEvent.Reid);
-                var assets = recordingEvent.Assets ?? new List<RecordingEventAsset>();
-                _statusTracker.TotalFiles = assets.Count + 1;
+                _statusTracker.TotalFiles = recordingEvent.Assets.Count + 1;
 
                 IFileProgressTracker progressTracker = _progressTrackerFactory.CreateFileProgressTracker(
-                    RecordingEvent.DefaultMetadataFileNumber, recordingEvent.MetadataFile?.Size ?? 0);
+                    RecordingEvent.DefaultMetadataFileNumber, recordingEvent.MetadataFile.Size);
                 var eventStatus = await _ecmClient.UploadRecordingEventMetadataAsync(
                     recordingEvent.DeviceSerial,
                     recordingEvent.Reid,
@@ -102,8 +101,8 @@ namespace TransferService.Application.Processors
                 // An event the ECM already holds whole needs no assets again.
                 if (eventStatus != RecordingEventStatus.Complete)
                 {
-                    await Parallel.ForEachAsync(assets,
-                        new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, _configuration.MaxParallelAssetUploads) },
+                    await Parallel.ForEachAsync(recordingEvent.Assets,
+                        new ParallelOptions { MaxDegreeOfParallelism = _configuration.MaxParallelAssetUploads },
                         async (asset, _) => await _assetProcessor.UploadAssetAsync(recordingEvent.DeviceSerial, asset, recordingEvent.Reid));
                 }
 
