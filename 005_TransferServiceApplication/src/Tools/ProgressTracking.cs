@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Threading.Tasks;
-
 namespace TransferService.Application.Tools;
 
 /// <summary>
@@ -34,7 +30,8 @@ public static class ProgressTracking
 
     private static void Report(Stream stream, Action<ulong> progress)
     {
-        // A stream that was closed by the transfer can no longer tell its position.
+        // A stream that was closed by the transfer can no longer tell its position; callers such as
+        // SafeFileWriter may pass no progress callback.
         if (progress != null && stream.CanSeek)
         {
             progress((ulong)stream.Position);

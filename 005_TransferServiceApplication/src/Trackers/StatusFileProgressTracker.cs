@@ -16,7 +16,7 @@ public class StatusFileProgressTracker : IEventStatusProgressTracker, IStateCapt
         _statusTracker = statusTracker;
     }
 
-    public bool ProcessAborted => _statusTracker.CurrentUsbDrive?.Disconnected ?? false;
+    public bool ProcessAborted => _statusTracker.CurrentUsbDrive.Disconnected;
 
     public void RefreshProgress(int maxAttempts, int currentAttempt) =>
         _statusTracker.RefreshStatusDownloadProgress(maxAttempts, currentAttempt);
