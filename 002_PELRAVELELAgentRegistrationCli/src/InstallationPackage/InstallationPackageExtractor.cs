@@ -71,9 +71,8 @@ internal class InstallationPackageExtractor
 
         ValidateInstallationPackageAndThrow(zipFile);
 
-        // GetEntry finds entries by name; a package without this file leaves entry null for
-        // GetInputStream.
-        var entry = zipFile.GetEntry(entryName);
+        // GetEntry finds entries by name; a package without this file is rejected.
+        var entry = zipFile.GetEntry(entryName) ?? throw new InvalidOperationException("The installation package must contain exactly two files: config.json and certificate.pfx.");
         return zipFile.GetInputStream(entry);
     }
 

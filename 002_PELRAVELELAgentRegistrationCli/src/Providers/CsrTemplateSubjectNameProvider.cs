@@ -7,11 +7,11 @@ internal class CsrTemplateSubjectNameProvider : ISubjectNameProvider
     public string GetSubjectName(AgentCsrRequest agentCsrRequest)
     {
         // CsrDetails is read as "/KEY=value/KEY=value"; each part splits at its first '=', and a
-        // repeated key throws on ToDictionary.
+        // repeated key such as a second CN is kept.
         var subjectParameters = agentCsrRequest.CsrDetails
             .Split('/', StringSplitOptions.RemoveEmptyEntries)
             .Select(part => part.Split('=', 2))
-            .ToDictionary(parts => parts[0], parts => parts[1]);
+            .Select(parts => KeyValuePair.Create(parts[0], parts[1]));
 
         // "/CN=a/O=b" becomes "CN=a, O=b".
         return string.Join(", ", subjectParameters.Select(x => x.Key + "=" + x.Value));

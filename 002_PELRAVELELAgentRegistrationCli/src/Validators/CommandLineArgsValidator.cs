@@ -149,10 +149,8 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Validators
             try
             {
                 var argKey = argName;
-                // This takes the first token that starts with the name, not one equal to it. "-c"
-                // therefore also matches "-ct", and whichever of the two comes first decides the
-                // value.
-                var argIndex = Array.FindIndex(args, arg => arg.StartsWith(argKey));
+                // This takes the first token equal to the name, so "-c" does not match "-ct".
+                var argIndex = Array.FindIndex(args, arg => arg == argKey);
                 // When no token matches, FindIndex returns -1, so args[0] is read. When the
                 // matching token is last, the index is out of range and the catch returns null.
                 var argValue = args[argIndex + 1];

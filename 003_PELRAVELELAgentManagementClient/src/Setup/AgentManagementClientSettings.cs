@@ -22,12 +22,12 @@ public class AgentManagementClientSettings
     /// <summary>
     /// Base64 encoded certificate data in PKCS #12 format.
     /// </summary>
-    public string CertificateData => _certificateData;
+    public string CertificateData { get => _certificateData; set => _certificateData = value; }
 
     /// <summary>
     /// The password for the certificate data.
     /// </summary>
-    public string CertificatePassword => _certificatePassword;
+    public string CertificatePassword { get => _certificatePassword; set => _certificatePassword = value; }
 
     /// <summary>
     /// Use an X509Certificate2 instance instead of certificate data and password.

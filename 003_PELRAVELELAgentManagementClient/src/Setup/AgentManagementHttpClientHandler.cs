@@ -24,10 +24,11 @@ internal class AgentManagementHttpClientHandler : HttpClientHandler
             cert = new X509Certificate2(certBytes, certPassword);
         }
 
-        // Disable SSL cert verification for on prem API because a local proxy uses a self signed cert to inspect traffic.
+        // The on prem API is reached through a local proxy that inspects traffic; its certificate must
+        // chain to a root this machine trusts.
         if (settings.IsOnPremise)
         {
-            ServerCertificateCustomValidationCallback = (_, _, _, _) => true;
+            ServerCertificateCustomValidationCallback = (_, _, _, errors) => errors == SslPolicyErrors.None;
         }
         
         // https://docs.microsoft.com/en-us/dotnet/framework/network-programming/tls

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Security;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Security.Cryptography.X509Certificates;
@@ -6,11 +7,15 @@ using FluentValidation;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using PELRAVEL.EL.AgentManagement.Client;
+using PELRAVEL.EL.AgentManagement.Client.Interfaces;
+using PELRAVEL.EL.AgentManagement.Client.Setup;
 using PELRAVEL.EL.AgentManagement.Domain.Enums;
 using PELRAVEL.EL.AgentRegistration.Cli;
 using PELRAVEL.EL.AgentRegistration.Cli.Configuration;
 using PELRAVEL.EL.AgentRegistration.Cli.Extension;
+using PELRAVEL.EL.AgentRegistration.Cli.Models.Requests;
 using PELRAVEL.EL.AgentRegistration.Cli.Processing;
+using PELRAVEL.EL.AgentRegistration.Cli.Processing.Vmex;
 using PELRAVEL.EL.AgentRegistration.Cli.Providers;
 using ServerStandIn;
 using UsbDriveTransferAgent.Tests.Helpers;
@@ -131,6 +136,32 @@ public class CliJobTests : IClassFixture<StandInFixture>
     }
 
     [Fact]
+    public async Task OnPremClientFromCertificateDataRegistersAndRefusesUntrustedServers()
+    {
+        using var certificate = TestCertificates.Create("data-client");
+        var services = new ServiceCollection();
+        services.AddElOnPrem(new Configuration { BaseUri = _standIn.BaseUri, AgencyId = AgencyId, OnPrem = true, CertificateCommonName = "ABC" });
+        services.AddSingleton(new AgentManagementClientSettings
+        {
+            BaseUrl = _standIn.BaseUri, AgencyId = AgencyId, IsOnPremise = true,
+            CertificateData = Convert.ToBase64String(certificate.Export(X509ContentType.Pkcs12, "pw")), CertificatePassword = "pw"
+        });
+        await using var provider = services.BuildServiceProvider();
+
+        var (status, _, _) = await provider.GetRequiredService<IAgent>().RegisterAgent(new NewAgentDto
+        {
+            AgentType = AgentType.UsbTransferAgent, FriendlyName = "from-data", Code = StandInFixture.AccessCode
+        });
+        var handler = provider.GetRequiredService<IHttpMessageHandlerFactory>().CreateHandler(nameof(IAgentManagementHttpClient));
+        while (handler is DelegatingHandler delegating) handler = delegating.InnerHandler!;
+        var primary = (HttpClientHandler)handler;
+
+        Assert.Equal(AgentRegistrationStatus.Ok, status);
+        Assert.Equal(certificate.GetCertHashString(), primary.ClientCertificates[0].GetCertHashString());
+        Assert.False(primary.ServerCertificateCustomValidationCallback!(new HttpRequestMessage(), certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
+    }
+
+    [Fact]
     public async Task WrongAccessCodeFailsRegistration()
     {
         await using var provider = OnPremServices();
@@ -184,10 +215,21 @@ public class CliJobTests : IClassFixture<StandInFixture>
         Assert.Equal((AgentRegistrationStatus.Failed, Guid.Empty), await agent.RevokeAgent(agentId));
     }
 
-    private sealed class StatusHandler(HttpStatusCode statusCode) : HttpMessageHandler
+    private sealed class StatusHandler(HttpStatusCode statusCode, string body = "") : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            Task.FromResult(new HttpResponseMessage(statusCode));
+            Task.FromResult(new HttpResponseMessage(statusCode) { Content = new StringContent(body) });
+    }
+
+    [Fact]
+    public async Task VmexErrorWithPlainTextBodyKeepsStatusAndText()
+    {
+        var identity = new VmexIdentity(new HttpClient(new StatusHandler(HttpStatusCode.BadRequest, "code expired")) { BaseAddress = _standIn.BaseUri });
+
+        var exception = await Assert.ThrowsAsync<HttpRequestException>(() => identity.RegisterAgent(new AddAgentRequestInternal(), "code"));
+
+        Assert.Equal((HttpStatusCode?)HttpStatusCode.BadRequest, exception.StatusCode);
+        Assert.Contains("code expired", exception.Message);
     }
 
     [Fact]

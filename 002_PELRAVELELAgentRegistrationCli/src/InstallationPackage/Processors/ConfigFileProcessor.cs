@@ -30,8 +30,7 @@ internal class ConfigFileProcessor
         if (subjectDictionary.ContainsKey("CN"))
             subjectDictionary.Remove("CN");
         var subject = string.Join(", ", subjectDictionary.Select(x => $"{x.Key}={x.Value}"));
-        // CN always comes first, e.g. CN=agent1, O=Org, C=GB; an empty template still leaves a
-        // trailing ", ".
-        return $"CN={commonName}, {subject}";
+        // CN always comes first, e.g. CN=agent1, O=Org, C=GB; an empty template gives CN alone.
+        return subject.Length == 0 ? $"CN={commonName}" : $"CN={commonName}, {subject}";
     }
 }

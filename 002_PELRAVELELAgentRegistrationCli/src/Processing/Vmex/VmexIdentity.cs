@@ -117,7 +117,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing.Vmex
                 var content = await responseMessage.Content.ReadAsStringAsync();
                 if (!string.IsNullOrEmpty(content))
                 {
-                    var node = JsonNode.Parse(content)?.AsObject();
+                    errorText += $" {content}";
                 }
 
                 // The status code travels on the exception so callers can branch on it.
