@@ -55,7 +55,7 @@ namespace TransferService.Certificte
         private string GetCertificateThumbprint(string thumbprintKey)
         {
             using RegistryKey? parentKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, _registryView);
-            using RegistryKey? registrySubKey = parentKey.OpenSubKey(RegistrySubKeyName, writable: true);
+            using RegistryKey? registrySubKey = parentKey.OpenSubKey(RegistrySubKeyName, writable: false);
             if (registrySubKey == null)
             {
                 throw new Exception("Subkey not found - name: " + RegistrySubKeyName);

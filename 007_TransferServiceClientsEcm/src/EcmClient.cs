@@ -756,6 +756,7 @@ public class EcmClient : IEcmClient
 
             // Status codes with no mapping above, such as 401 or 403, raise a plain Exception.
             // That exception reaches the generic catch below and is logged there.
+            result.Dispose();
             throw new Exception($"Unsupported status code received from ECM: {result.StatusCode}");
         }
         catch(HttpRequestException ex)

@@ -92,7 +92,7 @@ internal class RecordingEventScanner(ILogger<RecordingEventScanner> logger)
         recordingEvents.Add(newEvent);
 
         var assetsInfo = await GetAssetInfo(eventDirectory);
-        if (assetsInfo is null || assetsInfo.Files.Count == 0)
+        if (assetsInfo is null || assetsInfo.Files is null || assetsInfo.Files.Count == 0)
         {
             _logger.LogInformation("There were no uploadable files extracted from files.json in {eventDirectory} directory.", eventDirectory);
             return;

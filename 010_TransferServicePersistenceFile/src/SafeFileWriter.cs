@@ -43,7 +43,9 @@ namespace TransferService.Persistence.File
             }
 
             _logger.LogInformation("Attempting to write into file {file}.", path);
-            await using var stream = System.IO.File.Open(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read | FileShare.Delete);
+            await using var stream = System.IO.File.Open(path, FileMode.Create, FileAccess.Write, FileShare.Read | FileShare.Delete);
+            // A retry starts the content again from its beginning where the stream allows it.
+            if (contentStream.CanSeek) contentStream.Position = 0;
             await ProgressTracking.Run(stream, async () =>
             {
                 await contentStream.CopyToAsync(stream);

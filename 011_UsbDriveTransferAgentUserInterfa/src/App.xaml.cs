@@ -123,10 +123,6 @@ public partial class App : Application
             // process here.
             Log.Fatal(ex, "Application terminated unexpectedly");
         }
-        finally
-        {
-            Log.CloseAndFlush();
-        }
     }
 
     protected override async void OnExit(ExitEventArgs e)
@@ -142,5 +138,6 @@ public partial class App : Application
             await _host.StopAsync();
         }
         base.OnExit(e);
+        Log.CloseAndFlush();
     }
 }

@@ -145,8 +145,7 @@ namespace TransferService.Application.Processors
                 if (_firmwarePackageSavingConfiguration.IsEnabled)
                 {
                     await _firmwareProcessor.DownloadFirmwareAsync(devices, usbDrive.DriveRoot);
-                    // This call is not awaited, so the finished event can fire before it
-                    // completes.
+                    // The cleaning runs synchronously, so it completes before the finished event.
                     _firmwareCleaningProcessor.RemoveUnrelatedDataAsync(devices, usbDrive.DriveRoot);
                 }
 

@@ -17,7 +17,7 @@ namespace TransferService.Os.Windows.Wrappers
 
         public List<IManagementObject> Get()
         {
-            var existingObjects = _searcher.Get();
+            using var existingObjects = _searcher.Get();
             var wrappedArray = new List<IManagementObject>();
 
             // The foreach casts each result to ManagementObject, so any other result type would

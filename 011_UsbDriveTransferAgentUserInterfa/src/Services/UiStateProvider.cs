@@ -74,7 +74,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
                     await using var streamWriter = new StreamWriter(pipeClient);
                     try
                     {
-                        // The writer is disposed at the end of this pass, which flushes the line
+                        // The writer is disposed at the end of this try, which flushes the line
                         // before the pipe closes.
                         streamWriter.WriteLine(UiState.ToString());
                     }
@@ -87,6 +87,11 @@ namespace UsbDriveTransferAgent.UserInterface.Services
                 {
                     // Logged at debug level because a missing watchdog is retried indefinitely.
                     _logger.LogDebug("Unable to connect to UI watchdog pipe. Retrying in 1 second.");
+                }
+                catch (IOException ex)
+                {
+                    // The writer flushes the line on dispose; a watchdog that closed its end first fails it here.
+                    _logger.LogError(ex, "Unexpected error occurred during sending UI state to UI watchdog.");
                 }
                 // Paces both successful sends and failed attempts to roughly one per second; it is
                 // not cancellable, so Stop may wait up to this delay.

@@ -139,9 +139,8 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
 
     public void RefreshStatusDownloadProgress(int retryCount, int finishedAttempt)
     {
-        // With retryCount 0 and finishedAttempt 0 this divides by zero. Example: 2 of 4 attempts
-        // gives 50.
-        if (finishedAttempt <= retryCount)
+        // With retryCount 0 the progress is left as it is. Example: 2 of 4 attempts gives 50.
+        if (retryCount > 0 && finishedAttempt <= retryCount)
         {
             // Integer division rounds down, for example 1 of 3 gives 33.
             Status.ProgressPercentage = (finishedAttempt * 100) / (retryCount);
@@ -445,6 +444,7 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
         Status.TotalFiles = 0;
         Status.ProgressPercentage = 0;
         Status.CurrentFiles = new List<FileStatus>();
+        _completed = 0;
     }
 
     public void UpdateStateCaptureList(string fileName, Application.Enumerations.UploadStatus status)

@@ -51,6 +51,7 @@ public class TransferSpeedCalculator : ITransferSpeedCalculator
         {
             _processType = processType;
             _progressQueue.Clear();
+            _progressChunks.Clear();
             OnSpeedCalculated(0);
         }
         catch (Exception e)
@@ -103,6 +104,7 @@ public class TransferSpeedCalculator : ITransferSpeedCalculator
         if (_progressQueue.TryDequeue(out var latestProgress))
         {
             _progressChunks.Add(latestProgress);
+            _idleCount = 0;
 
             // A rate is computed only once the queue is drained, so a burst of reports is averaged
             // as one sample.
@@ -116,10 +118,10 @@ public class TransferSpeedCalculator : ITransferSpeedCalculator
                 // and combined with later reports.
                 if (diffTimestamp > 0)
                 {
-                    // Sums LatestBytes across the chunks, so each report is expected to carry the
-                    // bytes moved since the previous one. Example: 3,000,000 bytes across 1.5 s
-                    // gives 2,000,000.00 per second.
-                    var bytes = _progressChunks.Sum(i => i?.LatestBytes ?? 0);
+                    // Sums LatestBytes across the chunks after the first, since each report is expected
+                    // to carry the bytes moved since the previous one. Example: 3,000,000 bytes after
+                    // the first report across 1.5 s gives 2,000,000.00 per second.
+                    var bytes = _progressChunks.Skip(1).Sum(i => i?.LatestBytes ?? 0);
 
                     var speed = Convert.ToDecimal(Math.Round(bytes / diffTimestamp, 2));
 
@@ -134,8 +136,8 @@ public class TransferSpeedCalculator : ITransferSpeedCalculator
         }
         else
         {
-            // The idle counter is never reset when progress arrives, so idle cycles keep counting
-            // across active periods.
+            // The idle counter restarts whenever progress arrives, so only consecutive idle cycles
+            // reset the speed.
             if (++_idleCount >= maxIdleCycle)
             {
                 OnSpeedCalculated(0);

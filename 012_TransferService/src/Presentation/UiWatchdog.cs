@@ -48,10 +48,10 @@ namespace TransferService.Presentation
         {
             while (!cancellationToken.IsCancellationRequested)
             {
-                await Task.Delay(_verificationFrequencyMillisec, cancellationToken);
-
                 try
                 {
+                    await Task.Delay(_verificationFrequencyMillisec, cancellationToken);
+
                     if (_uiRestartEnabled)
                     {
                         _processIgniter.Ignite(UiProcessName, _uiExecutablePath);
@@ -106,6 +106,7 @@ namespace TransferService.Presentation
                     }
                     if (temp == nameof(UiStates.StartPending))
                     {
+                        shutdown = false;
                         _logger.LogInformation("Installer expects UI to start. UI restart will be allowed");
                     }
                 }

@@ -126,7 +126,7 @@ public class ApplicationProcessorTests
     {
         _ecm.Handlers[nameof(IEcmClient.CreateStateCaptureAsync)] = _ =>
         {
-            _driveDisconnected(this, new UsbDriveInfo("E:"));
+            _driveDisconnected(_monitor.Object, new UsbDriveInfo("E:"));
             return Task.FromException<StateCaptureAsset>(new IOException("drive gone"));
         };
         var captures = new TransferableEntityList<StateCapture>();

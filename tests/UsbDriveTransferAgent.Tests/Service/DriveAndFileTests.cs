@@ -28,6 +28,7 @@ public class DriveAndFileTests
         drive.AddEvent("SN1", "REID-1", false, 100, null);
         drive.ListEvent("SN1", "../../escaped");
         drive.AddEvent("SN2", "REID-2", true, 50);
+        File.WriteAllText(Path.Combine(drive.AddEvent("SN1", "REID-3"), "files.json"), "{}");
         drive.AddStateCapture("SN1", "7");
         drive.AddStatusRequest("SN2", "REID_9");
         var scanner = Resolve<ITransferableEntityScanner>(s => s.AddM500FileScanner());
@@ -41,7 +42,7 @@ public class DriveAndFileTests
 
         Assert.Equal(new[] { "SN1", "SN2" }, registrations.Select(r => r.SerialNumber).Order());
         Assert.Equal("SN1", Assert.Single(keys).DeviceSerial);
-        Assert.Equal(2, events.Count);
+        Assert.Equal(3, events.Count);
         var first = events.Single(e => e.Reid == "REID-1");
         Assert.Equal(Path.Combine(drive.DevicePath("SN1"), "recordingEvents", "REID-1", "REID-1.json.zip"), first.MetadataFile.FullPath);
         Assert.NotNull(first.MetadataTransferHash);
@@ -176,6 +177,30 @@ public class DriveAndFileTests
         await fileSystem.WriteIntoFileAsyncWithProgressTracking(path, new MemoryStream(content), (ulong)content.Length, reports.Add);
 
         Assert.Equal((ulong)content.Length, reports.Last());
+        Assert.Equal(content, await File.ReadAllBytesAsync(path));
+    }
+
+    private sealed class FailingOnceStream(byte[] content) : MemoryStream(content)
+    {
+        private bool _failed;
+
+        public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default)
+        {
+            if (Position == 0 || _failed) return base.ReadAsync(buffer, cancellationToken);
+            _failed = true;
+            throw new IOException("drive busy");
+        }
+    }
+
+    [Fact]
+    public async Task WriteRetriedAfterAnIoErrorHoldsTheWholeContent()
+    {
+        var fileSystem = Resolve<IFileSystemHandler>(s => s.AddFileSystemHandler());
+        var content = RandomNumberGenerator.GetBytes(300_000);
+        var path = Path.Combine(Directory.CreateTempSubdirectory("write").FullName, "file.bin");
+
+        await fileSystem.WriteIntoFileAsync(path, new FailingOnceStream(content));
+
         Assert.Equal(content, await File.ReadAllBytesAsync(path));
     }
 

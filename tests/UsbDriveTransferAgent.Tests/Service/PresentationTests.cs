@@ -69,6 +69,7 @@ public class PresentationTests
         _tracker.SetCompletedAssets(2);
         var afterAssets = _tracker.Status.ProgressPercentage;
         _tracker.RefreshStatusDownloadProgress(3, 1);
+        _tracker.RefreshStatusDownloadProgress(0, 0);
 
         Assert.Equal((25, 75m, 0), afterOneFile);
         Assert.Equal(75, afterAssets);
@@ -89,7 +90,7 @@ public class PresentationTests
 
         calculator.SetProcessType(ProcessType.Upload);
         calculator.ReportProgress(1_000_000, start);
-        calculator.ReportProgress(2_000_000, start.AddSeconds(1.5));
+        calculator.ReportProgress(3_000_000, start.AddSeconds(1.5));
         calculator.Start(cancellation.Token);
         await Task.Delay(300);
         cancellation.Cancel();

@@ -29,8 +29,8 @@ public class UsbDriveInfo : EventArgs
     }
 
     /// <summary>
-    /// The monitor keeps a reference to this instance through the subscription for as long as the
-    /// monitor lives.
+    /// The monitor keeps a reference to this instance through the subscription until the drive
+    /// disconnects.
     /// </summary>
     public UsbDriveInfo(string driveRoot, IUsbDriveMonitor monitor) : this(driveRoot)
     {
@@ -49,6 +49,7 @@ public class UsbDriveInfo : EventArgs
         {
             // if so then raise the Disconnected flag on ourselves
             Disconnected = true;
+            ((IUsbDriveMonitor)sender).DriveDisconnected -= HandleDisconnected;
         }
     }
 
