@@ -43,7 +43,8 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing
             var certBytes = new X509Certificate2(Convert.FromBase64String(cleanedCertificateString)).CopyWithPrivateKey(rsaKey).Export(X509ContentType.Pfx);
 
             // MachineKeySet keeps the private key in the machine key store and PersistKeySet keeps
-            // its key file after this object is released, so it lives with the LocalMachine store entry.
+            // its key file after this object is released, so it lives with the LocalMachine store
+            // entry.
             var finalCert = new X509Certificate2(certBytes, "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
 
             using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);

@@ -90,7 +90,8 @@ namespace UsbDriveTransferAgent.UserInterface.Services
                 }
                 catch (IOException ex)
                 {
-                    // The writer flushes the line on dispose; a watchdog that closed its end first fails it here.
+                    // The writer flushes the line on dispose; a watchdog that closed its end first
+                    // fails that flush here.
                     _logger.LogError(ex, "Unexpected error occurred during sending UI state to UI watchdog.");
                 }
                 // Paces both successful sends and failed attempts to roughly one per second; it is

@@ -143,7 +143,7 @@ public class CliJobTests : IClassFixture<StandInFixture>
         services.AddElOnPrem(new Configuration { BaseUri = _standIn.BaseUri, AgencyId = AgencyId, OnPrem = true, CertificateCommonName = "ABC" });
         services.AddSingleton(new AgentManagementClientSettings
         {
-            BaseUrl = _standIn.BaseUri, AgencyId = AgencyId, IsOnPremise = true,
+            BaseUrl = _standIn.BaseUri, IsOnPremise = true,
             CertificateData = Convert.ToBase64String(certificate.Export(X509ContentType.Pkcs12, "pw")), CertificatePassword = "pw"
         });
         await using var provider = services.BuildServiceProvider();
