@@ -41,9 +41,10 @@ public class LoggerFactory
             .MinimumLevel.Information()
             .Enrich.FromLogContext()
             .WriteTo.Console(outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}")
-            .WriteTo.File(logPath, logLevel, loggerConfiguration.FileOutputTemplate, null, loggerConfiguration.SizeLimitBytes, null, false,
-                false, null, RollingInterval.Day, true, loggerConfiguration.RetainedFileCount, null, null,
-                TimeSpan.FromDays(loggerConfiguration.RetainedDays.Value));
+            .WriteTo.File(logPath, logLevel, loggerConfiguration.FileOutputTemplate,
+                fileSizeLimitBytes: loggerConfiguration.SizeLimitBytes, rollingInterval: RollingInterval.Day,
+                rollOnFileSizeLimit: true, retainedFileCountLimit: loggerConfiguration.RetainedFileCount,
+                retainedFileTimeLimit: TimeSpan.FromDays(loggerConfiguration.RetainedDays.Value));
 
         if (loggerConfiguration.IsDebug.Value)
         {
