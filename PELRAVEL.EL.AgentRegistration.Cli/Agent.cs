@@ -37,12 +37,12 @@ public class Agent : IAgent
             var addAgentResponse = await _agentRegistrationStrategy.RegisterAgent(newAgentDto, correlationId);
             // Signing needs the add response, so the order is fixed: add, sign, install, complete.
             var signAgentResponse = await _agentRegistrationStrategy.SignAgent(newAgentDto, addAgentResponse, correlationId);
-            (string certificateThumbprint, string certificateNotAfter) installCertificateResponse = _agentRegistrationStrategy.InstallCertificate(
+            (string certificateThumbprint, string certificateSerialNumber) installCertificateResponse = _agentRegistrationStrategy.InstallCertificate(
                 signAgentResponse.Certificate, signAgentResponse.PrivateKey);
-            // Completion reports the installed certificate's expiry, so it runs only after the
-            // certificate is on the machine.
+            // Completion reports the installed certificate's serial number, so it runs only after
+            // the certificate is on the machine.
             completeAgentRegistrationResponse = await _agentRegistrationStrategy.CompleteAgentRegistration(newAgentDto, addAgentResponse,
-                installCertificateResponse.certificateNotAfter, correlationId);
+                installCertificateResponse.certificateSerialNumber, correlationId);
             _logger.LogInformation($"Agent {addAgentResponse.Id} successfully registered on machineId: {signAgentResponse.MachineId}");
             var certificateData = GetCertificateData(newAgentDto, installCertificateResponse, completeAgentRegistrationResponse);
             // The id comes from the sign response, not the add response.
@@ -58,7 +58,7 @@ public class Agent : IAgent
     }
 
     private static CertificateData? GetCertificateData(NewAgentDto newAgentDto,
-        (string certificateThumbprint, string certificateNotAfter) installCertificateResponse,
+        (string certificateThumbprint, string certificateSerialNumber) installCertificateResponse,
         CompleteAgentRegistrationResponseInternal completeAgentRegistrationResponse)
     {
         // With import disabled the caller gets no thumbprint or serial number even though the certificate

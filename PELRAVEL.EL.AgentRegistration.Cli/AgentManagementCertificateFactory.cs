@@ -17,9 +17,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli
         /// </summary>
         internal X509Certificate2 CreateCertificate()
         {
-            var cert = _certificateProvider.GetCertificate();
-
-            return cert;
+            return _certificateProvider.GetCertificate();
         }
     }
 }

@@ -58,10 +58,9 @@ public static class ElExtension
 
     private static void BaseEl(
         this IServiceCollection services,
-        Configuration.Configuration config,
+        Configuration.Configuration configuration,
         bool isOnPrem)
     {
-        var configuration = config;
         // The client certificate is built lazily, the first time the settings singleton is
         // resolved.
         services.AddSingleton<AgentManagementCertificateFactory>();

@@ -11,10 +11,8 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Extension;
 [ExcludeFromCodeCoverage]
 public static class VmexExtension
 {
-    public static void AddVmex(this IServiceCollection services, Configuration.Configuration config)
+    public static void AddVmex(this IServiceCollection services, Configuration.Configuration configuration)
     {
-        var configuration = config;
-
         services.AddSingleton<ISubjectNameProvider, CsrTemplateSubjectNameProvider>();
         services.AddScoped<IAgentRegistrationStrategy, CloudAgentRegistrationStrategy>();
         services.AddScoped<IAgentCsrProvider, AgentCsrProvider>();

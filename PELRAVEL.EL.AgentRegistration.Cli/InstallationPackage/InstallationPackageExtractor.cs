@@ -4,8 +4,7 @@ using ICSharpCode.SharpZipLib.Zip;
 
 using PELRAVEL.EL.AgentRegistration.Cli.InstallationPackage.Processors;
 
-using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate2;
-using Configuration = PELRAVEL.EL.AgentRegistration.Cli.Configuration.Configuration;
+using System.Security.Cryptography.X509Certificates;
 
 namespace PELRAVEL.EL.AgentRegistration.Cli.InstallationPackage;
 
@@ -54,7 +53,7 @@ internal class InstallationPackageExtractor
         return configFileProcessor.GetSubjectNameFromStream(stream, optionValue).Result;
     }
 
-    public X509Certificate GetCertificate(string optionValue)
+    public X509Certificate2 GetCertificate(string optionValue)
     {
         using var fileStream = File.Open(packagePath, FileMode.Open);
         using var zipFile = new ZipFile(fileStream);
@@ -78,14 +77,13 @@ internal class InstallationPackageExtractor
 
     static void ValidateInstallationPackageAndThrow(IEnumerable zipFile)
     {
-        // The flag is true when any entry has another name, so it means the opposite of its name.
         // Only stray names are rejected: an archive lacking one of the two files, or holding one
         // name twice, still passes here.
-        bool areTheOnlyFilesInTheZip = zipFile.Cast<ZipEntry>()
+        bool hasOtherFiles = zipFile.Cast<ZipEntry>()
             .Any(zipEntry =>
                 zipEntry.Name is not "config.json" and not "certificate.pfx");
 
-        if (areTheOnlyFilesInTheZip)
+        if (hasOtherFiles)
         {
             throw new InvalidOperationException("The installation package must contain exactly two files: config.json and certificate.pfx.");
         }

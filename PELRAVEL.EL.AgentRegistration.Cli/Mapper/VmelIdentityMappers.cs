@@ -10,61 +10,61 @@ public class VmelIdentityMappers
 	/// <summary>
 	/// Returns null when the response or its body is absent, so callers must check before use.
 	/// </summary>
-	public AddAgentResponseInternal? MapAddAgentResponse(Response<AddAgentResponse>? c)
+	public AddAgentResponseInternal? MapAddAgentResponse(Response<AddAgentResponse>? response)
 	{
-		if (c?.Body == null)
+		if (response?.Body == null)
 		{
 			return null;
 		}
 
 		return new AddAgentResponseInternal
 		{
-			Id = c.Body.Id,
-			MachineId = c.Body.MachineId,
-			CorrelationId = c.CorrelationId,
-			FriendlyName = c.Body.FriendlyName,
-			MachineName = c.Body.MachineName,
-			AgentType = (Models.AgentType)(byte)c.Body.AgentType, 
-			InstalledOn = c.Body.InstalledOn, 
-			Status = c.Body.Status.ToString()
+			Id = response.Body.Id,
+			MachineId = response.Body.MachineId,
+			CorrelationId = response.CorrelationId,
+			FriendlyName = response.Body.FriendlyName,
+			MachineName = response.Body.MachineName,
+			AgentType = (Models.AgentType)response.Body.AgentType, 
+			InstalledOn = response.Body.InstalledOn, 
+			Status = response.Body.Status.ToString()
 		};
 	}
 
 	/// <summary>
 	/// Leaves PrivateKey null. Returns null when there is no body.
 	/// </summary>
-	public SignAgentResponseInternal? MapSignAgentResponse(Response<SignAgentResponse>? c)
+	public SignAgentResponseInternal? MapSignAgentResponse(Response<SignAgentResponse>? response)
 	{
-		if (c?.Body == null)
+		if (response?.Body == null)
 		{
 			return null;
 		}
 
 		return new SignAgentResponseInternal
 		{
-			Id = c.Body.Id,
-			Certificate = c.Body.Certificate,
-			MachineId = c.Body.MachineId,
-			CorrelationId = c.CorrelationId,
-			CertificateSerialNumber = c.Body.CertificateSerialNumber,
-			ExpiresOn = c.Body.ExpiresOn,
+			Id = response.Body.Id,
+			Certificate = response.Body.Certificate,
+			MachineId = response.Body.MachineId,
+			CorrelationId = response.CorrelationId,
+			CertificateSerialNumber = response.Body.CertificateSerialNumber,
+			ExpiresOn = response.Body.ExpiresOn,
 		};
 	}
 
 	/// <summary>
 	/// Returns null when the response or its body is absent.
 	/// </summary>
-	public CompleteAgentRegistrationResponseInternal? MapCompleteAgentRegistrationResponse(Response<CompleteAgentRegistrationResponse>? c)
+	public CompleteAgentRegistrationResponseInternal? MapCompleteAgentRegistrationResponse(Response<CompleteAgentRegistrationResponse>? response)
 	{
-		if (c?.Body == null)
+		if (response?.Body == null)
 		{
 			return null;
 		}
 
 		return new CompleteAgentRegistrationResponseInternal
 		{
-			CertificateSerialNumber = c.Body.CertificateSerialNumber,
-			CorrelationId = c.CorrelationId
+			CertificateSerialNumber = response.Body.CertificateSerialNumber,
+			CorrelationId = response.CorrelationId
 	};
 	}
 
@@ -72,12 +72,12 @@ public class VmelIdentityMappers
 	/// <summary>
 	/// Needs no body check because only the correlation id is read. Always returns a new object.
 	/// </summary>
-	public ResponseBase? MapDeleteAgentResponse(Response c)
+	public ResponseBase? MapDeleteAgentResponse(Response response)
 	{
 
 		return new ResponseBase
 		{
-			CorrelationId = c.CorrelationId
+			CorrelationId = response.CorrelationId
 		};
 	}
 

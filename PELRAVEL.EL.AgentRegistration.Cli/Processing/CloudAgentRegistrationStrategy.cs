@@ -92,10 +92,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing
                 CertificateSerialNumber = GetCertificateSerialNumber(newAgentDto, certificateSerialNumber)
             };
 
-            var completeAgentRegistration =
-                await _client.RegisterAgentCompleted(completeRegisterRequest, newAgentDto.Code, corId);
-
-            return completeAgentRegistration;
+            return await _client.RegisterAgentCompleted(completeRegisterRequest, newAgentDto.Code, corId);
         }
 
         public async Task<SignAgentResponseInternal> SignAgent(NewAgentDto newAgentDto, AddAgentResponseInternal registerAgent, string corId)
@@ -127,8 +124,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing
                 MachineName = newAgentDto.MachineName,
             };
 
-            var addAgentResponse = await _client.RegisterAgent(addAgentRequest, newAgentDto.Code, corId);
-            return addAgentResponse;
+            return await _client.RegisterAgent(addAgentRequest, newAgentDto.Code, corId);
         }
 
         private AgentCsrResponse GetCsr(NewAgentDto newAgentDto)

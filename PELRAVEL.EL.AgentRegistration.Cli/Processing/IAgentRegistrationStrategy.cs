@@ -7,18 +7,18 @@ public interface IAgentRegistrationStrategy
     /// <summary>
     /// Steps run in order: register, sign, install the certificate, then complete registration.
     /// </summary>
-    Task<AddAgentResponseInternal?> RegisterAgent(NewAgentDto newAgent, string csr);
+    Task<AddAgentResponseInternal?> RegisterAgent(NewAgentDto newAgent, string correlationId);
 
     Task<SignAgentResponseInternal?> SignAgent(
         NewAgentDto newAgent,
         AddAgentResponseInternal addAgentResponse,
-        string csr);
+        string correlationId);
 
     (string, string) InstallCertificate(string certificate, byte[] rsaBytes);
 
     Task<CompleteAgentRegistrationResponseInternal?> CompleteAgentRegistration(
         NewAgentDto newAgent,
         AddAgentResponseInternal addAgentResponse,
-        string certificate,
-        string thumbprint);
+        string certificateSerialNumber,
+        string correlationId);
 }

@@ -6,18 +6,18 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Processing;
 public interface IIdentity
 {
     Task<AddAgentResponseInternal?> RegisterAgent(AddAgentRequestInternal requestInternal,
-        string csr, string? token = null);
+        string code, string? correlationId = null);
 
     Task<SignAgentResponseInternal?> SignAgent(SignAgentRequestInternal requestInternal,
-        string agentId, string? token = null);
+        string code, string? correlationId = null);
 
     Task<CompleteAgentRegistrationResponseInternal?> RegisterAgentCompleted(
         CompleteAgentRegistrationRequestInternal requestInternal,
-        string agentId,
-        string? token = null);
+        string code,
+        string? correlationId = null);
 
     /// <summary>
-    /// Force defaults to false; the token is optional on every call.
+    /// Force defaults to false; the correlation id is optional on every call.
     /// </summary>
-    Task<ResponseBase?> DeleteAgent(Guid agentId, string? token = null, bool force = false);
+    Task<ResponseBase?> DeleteAgent(Guid agentId, string? correlationId = null, bool force = false);
 }

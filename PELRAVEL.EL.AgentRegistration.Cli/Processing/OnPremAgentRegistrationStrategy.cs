@@ -20,9 +20,10 @@ public class OnPremAgentRegistrationStrategy : IAgentRegistrationStrategy
     }
 
     /// <summary>
-    /// Both tuple values are always null here, so callers must accept a null serial number and CSR.
+    /// Both tuple values are always null here, so callers must accept a null thumbprint and serial
+    /// number.
     /// </summary>
-    public (string?, string?) InstallCertificate(string code, byte[]? content = null)
+    public (string?, string?) InstallCertificate(string certificate, byte[]? rsaBytes = null)
     {
         // In on-prem mode we don't create CSR here
         return (null, null);
@@ -63,7 +64,7 @@ public class OnPremAgentRegistrationStrategy : IAgentRegistrationStrategy
     {
         var addAgentRequestModel = new AgentManagement.Domain.Requests.Agent.AddAgentRequest
         {
-            AgentType = (AgentManagement.Domain.Enums.AgentType)(byte)newAgentDto.AgentType,
+            AgentType = (AgentManagement.Domain.Enums.AgentType)newAgentDto.AgentType,
             FriendlyName = newAgentDto.FriendlyName,
             MachineName = newAgentDto.MachineName
         };

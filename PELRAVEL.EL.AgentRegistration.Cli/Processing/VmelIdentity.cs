@@ -24,15 +24,13 @@ public class VmelIdentity : IIdentity
     {
         var addAgentRequestModel = new AgentManagement.Domain.Requests.Agent.AddAgentRequest
         {
-            AgentType = (AgentManagement.Domain.Enums.AgentType)(byte)addAgentRequest.AgentType,
+            AgentType = (AgentManagement.Domain.Enums.AgentType)addAgentRequest.AgentType,
             FriendlyName = addAgentRequest.FriendlyName,
             MachineName = addAgentRequest.MachineName
         };
 
         var addAgentResponse = await _agentManagementHttpClient.RegisterAgent(addAgentRequestModel, code, correlationId);
-        var addAgentResponseInternal = _mappers.MapAddAgentResponse(addAgentResponse);
-
-        return addAgentResponseInternal;
+        return _mappers.MapAddAgentResponse(addAgentResponse);
     }
 
     /// <summary>

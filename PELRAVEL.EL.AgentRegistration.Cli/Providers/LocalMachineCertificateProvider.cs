@@ -22,10 +22,9 @@ internal class LocalMachineCertificateProvider : ICertificateProvider
         certStore.Open(OpenFlags.ReadOnly);
         // A thumbprint that matches nothing throws, so GetCertificate never returns null; the
         // store is opened read-only.
-        var foundCertificate = certStore.Certificates
+        return certStore.Certificates
                 .Find(X509FindType.FindByThumbprint, thumbprint, false)
                 .FirstOrDefault() ??
             throw new ArgumentNullException("Certificate not found - thumbprint: " + thumbprint);
-        return foundCertificate;
     }
 }

@@ -30,7 +30,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Validators
             // names the first switch that has none.
             RuleFor(args => args)
                 .Must(args => Array.TrueForAll(args, arg => (IsArgKey(arg) && !string.IsNullOrEmpty(GetArgumentValue(args, arg))) || !IsArgKey(arg)))
-                .WithMessage(args => $"Invalid argument: {Array.Find(args, arg => IsArgKey(arg) && string.IsNullOrEmpty(GetArgumentValue(args, arg)))}. All arguments must have a value."); ;
+                .WithMessage(args => $"Invalid argument: {Array.Find(args, arg => IsArgKey(arg) && string.IsNullOrEmpty(GetArgumentValue(args, arg)))}. All arguments must have a value.");
         }
 
         private void ValidateInstallationPackage()
@@ -130,11 +130,11 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Validators
         }
 
 
-        private static bool IsArgKey(string c)
+        private static bool IsArgKey(string arg)
         {
             // Any token starting with '-' counts as a switch, so a value that begins with '-' is
             // treated as a switch too.
-            return (c.StartsWith('-'));
+            return arg.StartsWith('-');
         }
 
 
@@ -148,9 +148,8 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Validators
         {
             try
             {
-                var argKey = argName;
                 // This takes the first token equal to the name, so "-c" does not match "-ct".
-                var argIndex = Array.FindIndex(args, arg => arg == argKey);
+                var argIndex = Array.FindIndex(args, arg => arg == argName);
                 // When no token matches, FindIndex returns -1, so args[0] is read. When the
                 // matching token is last, the index is out of range and the catch returns null.
                 var argValue = args[argIndex + 1];
@@ -159,7 +158,7 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.Validators
                 if (IsArgKey(argValue))
                 {
                     // Missing argument in command line
-                    throw new ArgumentNullException(argKey);
+                    throw new ArgumentNullException(argName);
                 }
                 return argValue;
             }

@@ -4,13 +4,13 @@ namespace PELRAVEL.EL.AgentRegistration.Cli.InstallationPackage.Processors;
 
 internal class ConfigFileProcessor
 {
-    private static readonly System.Text.Json.JsonSerializerOptions JsonSerializerOptionsOptions = new()
+    private static readonly JsonSerializerOptions SerializerOptions = new()
     {
         WriteIndented = true
     };
 
     private static readonly InstallationPackageJsonSerializerContext
-        InstallationPackageJsonSerializerContext = new(JsonSerializerOptionsOptions);
+        InstallationPackageJsonSerializerContext = new(SerializerOptions);
 
     internal async Task<ConfigFile> GetConfigurationFromStream(Stream stream)
     {
