@@ -34,10 +34,7 @@ public class AgentManagementHttpClient(HttpClient httpClient, ILogger<AgentManag
 
             // Registering expects 201 Created, while signing and completing expect 200 OK; each
             // status is passed in because the endpoints differ.
-            var result =
-                await ExecuteAsync<AddAgentResponse>(request, HttpStatusCode.Created);
-
-            return result;
+            return await ExecuteAsync<AddAgentResponse>(request, HttpStatusCode.Created);
         }
         catch (Exception exception)
         {
@@ -58,10 +55,7 @@ public class AgentManagementHttpClient(HttpClient httpClient, ILogger<AgentManag
                 jsonContent);
             request.Headers.Add("x-pelravel-access-code", code);
 
-            var result =
-                await ExecuteAsync<SignAgentResponse>(request, HttpStatusCode.OK);
-
-            return result;
+            return await ExecuteAsync<SignAgentResponse>(request, HttpStatusCode.OK);
         }
         catch (Exception exception)
         {
@@ -82,10 +76,7 @@ public class AgentManagementHttpClient(HttpClient httpClient, ILogger<AgentManag
                 jsonContent);
             request.Headers.Add("x-pelravel-access-code", code);
 
-            var result =
-                await ExecuteAsync<CompleteAgentRegistrationResponse>(request, HttpStatusCode.OK);
-
-            return result;
+            return await ExecuteAsync<CompleteAgentRegistrationResponse>(request, HttpStatusCode.OK);
         }
         catch (Exception exception)
         {
@@ -108,8 +99,7 @@ public class AgentManagementHttpClient(HttpClient httpClient, ILogger<AgentManag
             // so a plain delete sends no header at all rather than "False".
             if (isForced) request.Headers.Add("Force-Delete", true.ToString());
 
-            var result = await ExecuteAsync(request, HttpStatusCode.NoContent);
-            return result;
+            return await ExecuteAsync(request, HttpStatusCode.NoContent);
         }
         catch (Exception exception)
         {

@@ -8,8 +8,8 @@ namespace PELRAVEL.EL.AgentManagement.Client.Interfaces;
 
 public interface IAgentManagementHttpClient
 {
-    public Task<Response<AddAgentResponse>> RegisterAgent(AddAgentRequest request, string action, string? correlationId = null);
-    public Task<Response> DeleteAgent(Guid agentId, string? action = null, bool notFoundIsSuccess = false);
-    public Task<Response<SignAgentResponse>> SignAgent(SignAgentRequest request, string action, string? correlationId = null);
-    public Task<Response<CompleteAgentRegistrationResponse>> RegisterAgentCompleted(CompleteAgentRegistrationRequest request, string action, string? correlationId = null);
+    public Task<Response<AddAgentResponse>> RegisterAgent(AddAgentRequest request, string code, string? correlationId = null);
+    public Task<Response> DeleteAgent(Guid agentId, string? correlationId = null, bool isForced = false);
+    public Task<Response<SignAgentResponse>> SignAgent(SignAgentRequest request, string code, string? correlationId = null);
+    public Task<Response<CompleteAgentRegistrationResponse>> RegisterAgentCompleted(CompleteAgentRegistrationRequest request, string code, string? correlationId = null);
 }
