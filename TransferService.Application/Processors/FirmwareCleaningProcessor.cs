@@ -29,7 +29,7 @@ namespace TransferService.Application.Processors
             _fileSystemHandler = fileSystemHandler;
         }
 
-        public void RemoveUnrelatedDataAsync(TransferableEntityList<DeviceRegistration>? devices, string root)
+        public void RemoveUnrelatedData(TransferableEntityList<DeviceRegistration>? devices, string root)
         {
             var neededPackages = new HashSet<string>();
             var allDevicesKnown = true;

@@ -41,14 +41,14 @@ namespace TransferService.Application.Processors
             var currentNumber = 0;
             foreach (StatusRequest statusRequest in statusRequests)
             {
-                foreach (EventStatusRequest reid in statusRequest.Reids)
+                foreach (EventStatusRequest eventStatusRequest in statusRequest.Reids)
                 {
                     var progressTracker =
                         _trackerFactory.CreateEventStatusProgressTracker(totalQty, ++currentNumber);
 
                     try
                     {
-                        await _ecmClient.DownloadEventStatusFileAsync(reid.Reid, reid.StatusFilePath,
+                        await _ecmClient.DownloadEventStatusFileAsync(eventStatusRequest.Reid, eventStatusRequest.StatusFilePath,
                             statusRequest.DeviceSerialNumber,
                             progressTracker, true);
                     }

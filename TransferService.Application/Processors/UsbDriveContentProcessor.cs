@@ -40,7 +40,7 @@ namespace TransferService.Application.Processors
         /// <param name="logger">The logging service.</param>
         /// <param name="usbDriveStructureValidator">The USB drive validator.</param>
         /// <param name="recordingEventProcessor">The recording events processor.</param>
-        /// <param name="statusReporter">The status reporter.</param>
+        /// <param name="statusTracker">The status tracker.</param>
         /// <param name="entityScanner">The entity scanner service.</param>
         /// <param name="publicKeyProcessor">The public keys processor.</param>
         /// <param name="statusRequestsProcessor">The status request processor.</param>
@@ -55,7 +55,7 @@ namespace TransferService.Application.Processors
             ILogger<UsbDriveContentProcessor> logger,
             IUsbDriveStructureValidator usbDriveStructureValidator,
             IRecordingEventsProcessor recordingEventProcessor,
-            IStatusTracker statusReporter,
+            IStatusTracker statusTracker,
             ITransferableEntityScanner entityScanner,
             IPublicKeyProcessor publicKeyProcessor,
             IStatusRequestsProcessor statusRequestsProcessor,
@@ -70,7 +70,7 @@ namespace TransferService.Application.Processors
             _logger = logger;
             _usbDriveStructureValidator = usbDriveStructureValidator;
             _recordingEventProcessor = recordingEventProcessor;
-            _statusTracker = statusReporter;
+            _statusTracker = statusTracker;
             _entityScanner = entityScanner;
             _publicKeyProcessor = publicKeyProcessor;
             _statusRequestsProcessor = statusRequestsProcessor;
@@ -146,7 +146,7 @@ namespace TransferService.Application.Processors
                 {
                     await _firmwareProcessor.DownloadFirmwareAsync(devices, usbDrive.DriveRoot);
                     // The cleaning runs synchronously, so it completes before the finished event.
-                    _firmwareCleaningProcessor.RemoveUnrelatedDataAsync(devices, usbDrive.DriveRoot);
+                    _firmwareCleaningProcessor.RemoveUnrelatedData(devices, usbDrive.DriveRoot);
                 }
 
                 _logger.LogInformation("Content transfer from and to drive {DriveRoot} has finished.",

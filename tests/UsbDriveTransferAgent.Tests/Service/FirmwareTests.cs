@@ -99,7 +99,7 @@ public class FirmwareTests : IClassFixture<StandInFixture>
         await File.WriteAllTextAsync(LocalStorage.GetFirmwareStorageFullPath("2.0.crypt"), Package);
 
         new FirmwareCleaningProcessor(_services.GetRequiredService<Microsoft.Extensions.Logging.ILogger<FirmwareCleaningProcessor>>(), _ecm.Object,
-            LocalStorage, _services.GetRequiredService<IFileSystemHandler>()).RemoveUnrelatedDataAsync(_devices, _drive.Root);
+            LocalStorage, _services.GetRequiredService<IFileSystemHandler>()).RemoveUnrelatedData(_devices, _drive.Root);
 
         Assert.Equal(new[] { "M500-main-2_2.0.crypt", "M500-main-2_2.0.zip", "officerList.zip" },
             Directory.GetFiles(_drive.DvrPath("SN-FW")).Select(Path.GetFileName).Order());

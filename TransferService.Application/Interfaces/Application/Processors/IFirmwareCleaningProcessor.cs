@@ -14,5 +14,5 @@ public interface IFirmwareCleaningProcessor
     /// </summary>
     /// <param name="devices"></param>
     /// <param name="root"></param>
-    void RemoveUnrelatedDataAsync(TransferableEntityList<DeviceRegistration> devices, string root);
+    void RemoveUnrelatedData(TransferableEntityList<DeviceRegistration> devices, string root);
 }
