@@ -79,8 +79,8 @@ public class EcmClient : IEcmClient
 
         using var form = new MultipartFormDataContent
         {
-            { new StringContent(transferHash), "TransferHash" },
-            { new StreamContent(fileStream), "MetadataZip", fileDescriptor.Name }
+            { new StringContent(transferHash), ParameterNames.TransferHash },
+            { new StreamContent(fileStream), ParameterNames.MetadataZip, fileDescriptor.Name }
         };
 
         var request = new HttpRequestMessage(HttpMethod.Post, RecordingEventsBaseEndpoint);
@@ -91,11 +91,11 @@ public class EcmClient : IEcmClient
         request.Headers.Add(HeaderNames.DeviceSerialNumberHeader, serialNumber);
         // Metadata is always sent as file index 1, and the progress callback below reports against
         // index 1 to match.
-        request.Headers.Add(HeaderNames.FileIndexHeader, 1.ToString());
+        request.Headers.Add(HeaderNames.FileIndexHeader, RecordingEvent.DefaultMetadataFileNumber.ToString());
 
         using HttpResponseMessage result = await ProgressTracking.Run(fileStream,
             () => SendRequestAsync(request, true),
-            u => progressTracker.HandleHttpSendProgressEvent(1, u));
+            u => progressTracker.HandleHttpSendProgressEvent(RecordingEvent.DefaultMetadataFileNumber, u));
 
         // This check must come before deserialization, because a 204 response has no body to
         // parse.
@@ -104,31 +104,31 @@ public class EcmClient : IEcmClient
             return RecordingEventStatus.Incomplete;
         }
 
-        var r = await DeserializeResponseAsync<RecordingEventResponse>(result);
+        var recordingEventResponse = await DeserializeResponseAsync<RecordingEventResponse>(result);
 
-        _logger.LogInformation("Event metadata file uploaded. File path: {fullPath}. Status: {status}", fullPath, r.Status);
+        _logger.LogInformation("Event metadata file uploaded. File path: {fullPath}. Status: {status}", fullPath, recordingEventResponse.Status);
 
-        return r.Status;
+        return recordingEventResponse.Status;
     }
 
     /// <summary>
-    /// Uploads one encrypted asset for an existing event. The descriptor passed in is mutated with
+    /// Uploads one encrypted asset for an existing event. The asset passed in is mutated with
     /// the returned Id and Status and handed back, so the caller's object reflects the server
     /// state.
     /// </summary>
-    public async Task<RecordingEventAsset> UploadAssetFileAsync(string serialNumber, string reid, RecordingEventAsset fileDescriptor, IFileProgressTracker progressTracker)
+    public async Task<RecordingEventAsset> UploadAssetFileAsync(string serialNumber, string reid, RecordingEventAsset asset, IFileProgressTracker progressTracker)
     {
         if (string.IsNullOrWhiteSpace(reid))
         {
             throw new ArgumentException($"{nameof(reid)} must not be null or empty.");
         }
 
-        if (fileDescriptor == null)
+        if (asset == null)
         {
-            throw new ArgumentNullException(nameof(fileDescriptor));
+            throw new ArgumentNullException(nameof(asset));
         }
 
-        string fullPath = fileDescriptor.FileDescriptor.FullPath;
+        string fullPath = asset.FileDescriptor.FullPath;
 
         if (_fileSystemHandler.FileExists(fullPath) == false)
         {
@@ -143,8 +143,8 @@ public class EcmClient : IEcmClient
 
         using var form = new MultipartFormDataContent
         {
-            { new StringContent(fileDescriptor.TransferHash), "TransferHash" },
-            { new StreamContent(fileStream), "Data", fileDescriptor.FileDescriptor.Name }
+            { new StringContent(asset.TransferHash), ParameterNames.TransferHash },
+            { new StreamContent(fileStream), ParameterNames.Data, asset.FileDescriptor.Name }
         };
 
         var request = new HttpRequestMessage(HttpMethod.Post, endpoint);
@@ -154,20 +154,20 @@ public class EcmClient : IEcmClient
         request.Headers.Add(HeaderNames.DeviceSerialNumberHeader, serialNumber);
         // The same Index is sent in the header and used for progress reporting, which keeps the
         // server's view and the tracker aligned per file.
-        request.Headers.Add(HeaderNames.FileIndexHeader, fileDescriptor.Index.ToString());
+        request.Headers.Add(HeaderNames.FileIndexHeader, asset.Index.ToString());
 
         using HttpResponseMessage result = await ProgressTracking.Run(fileStream, 
             () => SendRequestAsync(request, true),
-            u => progressTracker.HandleHttpSendProgressEvent(fileDescriptor.Index, u));
+            u => progressTracker.HandleHttpSendProgressEvent(asset.Index, u));
 
-        var r = await DeserializeResponseAsync<AssetResponse>(result);
+        var assetResponse = await DeserializeResponseAsync<AssetResponse>(result);
 
-        _logger.LogInformation("Asset file uploaded. File path: {fullPath}. Status: {status}", fullPath, r.AssetStatusType);
+        _logger.LogInformation("Asset file uploaded. File path: {fullPath}. Status: {status}", fullPath, assetResponse.AssetStatusType);
 
-        fileDescriptor.Id = r.Id;
-        fileDescriptor.Status = r.AssetStatusType;
+        asset.Id = assetResponse.Id;
+        asset.Status = assetResponse.AssetStatusType;
 
-        return fileDescriptor;
+        return asset;
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public class EcmClient : IEcmClient
 
         using var form = new MultipartFormDataContent
         {
-            { new StreamContent(fileStream), "Data", publicKey.FileDescriptor.Name }
+            { new StreamContent(fileStream), ParameterNames.Data, publicKey.FileDescriptor.Name }
         };
 
         var request = new HttpRequestMessage(HttpMethod.Post, endpoint);
@@ -471,8 +471,8 @@ public class EcmClient : IEcmClient
 
         using var form = new MultipartFormDataContent
             {
-                { new StringContent(stateCapture.TransferHash), "TransferHash" },
-                { new StreamContent(fileStream), "Data", stateCapture.FileDescriptor.Name },
+                { new StringContent(stateCapture.TransferHash), ParameterNames.TransferHash },
+                { new StreamContent(fileStream), ParameterNames.Data, stateCapture.FileDescriptor.Name },
             };
 
         using var uploadStateCaptureHttpRequest = new HttpRequestMessage(HttpMethod.Post, uploadStateCaptureHttpRequestEndpoint)

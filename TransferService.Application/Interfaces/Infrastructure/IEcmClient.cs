@@ -37,7 +37,7 @@ public interface IEcmClient
     /// <param name="fileDescriptor">The file to be uploaded</param>
     /// <param name="progressTracker">Tracks upload progress of the file asset</param>
     /// <returns>The updated asset file after processing</returns>
-    Task<RecordingEventAsset> UploadAssetFileAsync(string serialNumber, string reid, RecordingEventAsset fileDescriptor, IFileProgressTracker progressTracker);
+    Task<RecordingEventAsset> UploadAssetFileAsync(string serialNumber, string reid, RecordingEventAsset asset, IFileProgressTracker progressTracker);
 
     /// <summary>
     /// Requests and downloads the event status file for the specified REID
