@@ -153,17 +153,17 @@ namespace TransferService.Os.Windows
                     foreach (var partition in searcher.Get())
                     {
                         var logDiskQuery = string.Format(DiskQueryTemplate, partition.GetPropertyValueAsString("DeviceID"));
-                        var logicalDisk = _managementObjectSearcherFactory.Create(logDiskQuery);
+                        var logicalDiskSearcher = _managementObjectSearcherFactory.Create(logDiskQuery);
 
-                        foreach (var disk in logicalDisk.Get())
+                        foreach (var disk in logicalDiskSearcher.Get())
                         {
-                            var deviceId = disk.GetPropertyValueAsString("Caption");
+                            var caption = disk.GetPropertyValueAsString("Caption");
 
-                            _logger.LogInformation("Drive {caption} connected.", deviceId);
+                            _logger.LogInformation("Drive {caption} connected.", caption);
 
                             // Discovered drives are raised without the monitor reference, unlike
                             // live connect events.
-                            DriveConnected?.Invoke(this, new UsbDriveInfo(deviceId));
+                            DriveConnected?.Invoke(this, new UsbDriveInfo(caption));
 
                             count++;
                         }

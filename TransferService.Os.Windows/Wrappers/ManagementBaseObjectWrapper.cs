@@ -3,17 +3,23 @@ using System.Management;
 namespace TransferService.Os.Windows.Wrappers
 {
     /// <summary>
-    /// Object exposes the raw WMI object for callers that need more than string properties.
+    /// Wraps event payloads, which are ManagementBaseObject rather than ManagementObject.
     /// </summary>
-    public interface IManagementBaseObject
+    internal class ManagementBaseObjectWrapper : IManagementBaseObject
     {
-        string GetPropertyValueAsString(string propertyName);
+        private readonly ManagementBaseObject _managementObject;
+        public ManagementBaseObjectWrapper(ManagementBaseObject managementObject)
+        {
+            _managementObject = managementObject;
+        }
 
-        ManagementBaseObject Object { get; }
-    }
+        public ManagementBaseObject Object => _managementObject;
 
-    public interface IEventArrivedEventArgs
-    {
-        IManagementBaseObject EventInstance { get; }
+        public string GetPropertyValueAsString(string propertyName)
+        {
+            // Throws an InvalidCastException for a property that is not a string, and returns null
+            // when the property value is null.
+            return (string)_managementObject.GetPropertyValue(propertyName);
+        }
     }
 }

@@ -18,16 +18,16 @@ namespace TransferService.Os.Windows.Wrappers
         public List<IManagementObject> Get()
         {
             using var existingObjects = _searcher.Get();
-            var wrappedArray = new List<IManagementObject>();
+            var wrappedObjects = new List<IManagementObject>();
 
             // The foreach casts each result to ManagementObject, so any other result type would
             // throw an InvalidCastException here.
             foreach (ManagementObject mo in existingObjects)
             {
-                wrappedArray.Add(new ManagementObjectWrapper(mo));
+                wrappedObjects.Add(new ManagementObjectWrapper(mo));
             }
 
-            return wrappedArray;
+            return wrappedObjects;
         }
     }
 }
