@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using TransferService.Application.Constants;
 using TransferService.Application.Interfaces.Infrastructure;
 using TransferService.Application.Models.TransferableEntities.Firmware;
 using TransferService.Persistence.File.Interfaces;
@@ -118,7 +119,7 @@ namespace TransferService.Persistence.File
 
         public async Task<bool> VerifyCheckSum(string filePath, CheckSum checkSum)
         {
-            if (checkSum?.Type != "sha256")
+            if (checkSum?.Type != CheckSumTypes.SHA256)
             {
                 _logger.LogWarning("CheckSum type :"+(checkSum?.Type ?? "NULL")+" is not supported and therefore the firmware checksum will not be verified.");
                 return true;

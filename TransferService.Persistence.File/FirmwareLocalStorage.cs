@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using TransferService.Application.Configuration;
+using TransferService.Application.Constants;
 using TransferService.Application.Interfaces.Application.Trackers;
 using TransferService.Application.Interfaces.Infrastructure;
 using TransferService.Application.Models.TransferableEntities.Firmware;
@@ -20,7 +21,7 @@ namespace TransferService.Persistence.File
         private const int Base64FileLineLength = 64;
         private readonly string _localStoragePath;
         private readonly IFileSystemHandler _fileSystemHandler;
-        private readonly ILogger<IFirmwareLocalStorage> _logger;
+        private readonly ILogger<FirmwareLocalStorage> _logger;
         private readonly FirmwarePackageSavingConfiguration _firmwarePackageSavingConfiguration;
         private readonly ISeamlessUpgradeTracker _seamlessUpgradeTracker;
 
@@ -28,7 +29,7 @@ namespace TransferService.Persistence.File
             ISeamlessUpgradeTracker seamlessUpgradeTracker, ILogger<FirmwareLocalStorage> logger)
         {
             _fileSystemHandler = fileSystemHandler;
-            _localStoragePath = Path.Join(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pritatro Solutions\\USB Drive Transfer Agent", "Firmware");
+            _localStoragePath = Path.Join(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DirectoryNames.ServiceProgramData, DirectoryNames.Firmware);
             _firmwarePackageSavingConfiguration = firmwarePackageSavingConfiguration;
             _seamlessUpgradeTracker = seamlessUpgradeTracker;
             _logger = logger;
@@ -66,8 +67,7 @@ namespace TransferService.Persistence.File
                 using (var base64Transform = new WgToBase64Transform(Base64FileLineLength))
                 await using (var finalStream = new CryptoStream(fileReadStream, base64Transform, CryptoStreamMode.Read))
                 {
-                    double aproximatedRequiredSpaceToStoreFirmwarePackage = Math.Ceiling(fileReadStream.Length * 4d / 3d * (1d + 1d / 64d));
-                    ulong requiredSpaceToStoreFirmwarePackage = (ulong)aproximatedRequiredSpaceToStoreFirmwarePackage;
+                    ulong requiredSpaceToStoreFirmwarePackage = (ulong)Math.Ceiling(fileReadStream.Length * 4d / 3d * (1d + 1d / Base64FileLineLength));
                     await _fileSystemHandler.WriteIntoFileAsyncWithProgressTracking(partFilePath, finalStream, requiredSpaceToStoreFirmwarePackage, onProgressUpdated);
                 }
             }

@@ -25,7 +25,7 @@ namespace TransferService.Persistence.File
                .Or<UnauthorizedAccessException>()
                .OrInner<IOException>()
                .WaitAndRetryAsync(5, retryAttempt =>
-               TimeSpan.FromSeconds(retryAttempt * 1));
+               TimeSpan.FromSeconds(retryAttempt));
         }
 
         public async Task WriteAsyncWithRetry(string path, Stream stream, Action<ulong> progressReporting = null)

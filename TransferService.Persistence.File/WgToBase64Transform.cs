@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.Reflection.Emit;
 using System.Security.Cryptography;
 
 namespace TransferService.Persistence.File

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using TransferService.Application.Constants;
 using TransferService.Application.Interfaces.Infrastructure;
 using System.IO;
 
@@ -17,7 +18,7 @@ namespace TransferService.Persistence.File.Validators
 
         public bool IsValid(string root)
         {
-            var dataPath = Path.Combine(root, "Data");
+            var dataPath = Path.Combine(root, DirectoryNames.Data);
             if (!_fileSystemHandler.DirectoryExists(dataPath))
             {
                 _logger.LogInformation("Data directory doesn't exist at the USB drive's root directory.");
