@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Threading;
 using System.Windows;
+using Common.Constants;
 using Common.Enums;
 using Common.Logging;
 using Microsoft.Extensions.Configuration;
@@ -66,7 +67,7 @@ public partial class App : Application
         // the window closes.
         new Thread(()=>
                    {
-                       using (var pipeServer = new NamedPipeServerStream("UiInstallerPipe"))
+                       using (var pipeServer = new NamedPipeServerStream(PipeNames.UiInstallerPipeName))
                        {
                            Log.Logger.Information("UiInstallerPipe Waiting for connection...");
                            // Serves one connection only; if the line is not exactly "CloseUI", or
@@ -75,8 +76,8 @@ public partial class App : Application
                            pipeServer.WaitForConnection();
                            using (StreamReader reader = new StreamReader(pipeServer))
                            {
-                               var rMessage = reader.ReadLine();
-                               if (rMessage == "CloseUI")
+                               var message = reader.ReadLine();
+                               if (message == "CloseUI")
                                {
                                    Log.Logger.Information("CloseUi received. Shutting down.");
                                    _host.Services.GetRequiredService<IUiStateProvider>().UiState = UiStates.Shutdown;

@@ -14,7 +14,7 @@ namespace UsbDriveTransferAgent.UserInterface.Converters
     /// </summary>
     public class CertificateExpirationWarningConverter : IMultiValueConverter
     {
-        private static readonly Lazy<ILogger> lazy = new Lazy<ILogger>(() => new LoggerFactory().GetLogger("UsbDriveTransferAgentUi.txt"));
+        private static readonly Lazy<ILogger> lazy = new Lazy<ILogger>(() => new LoggerFactory().GetLogger(App.LogFileName));
         public static ILogger Logger => lazy.Value;
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
@@ -23,12 +23,12 @@ namespace UsbDriveTransferAgent.UserInterface.Converters
             {
                 // Both bindings must be boxed ints; any other shape yields UnsetValue, so the
                 // binding falls back.
-                if(values[0] is int certificateDaysLeft && values[1] is int iLabelDaysToWarning)
+                if(values[0] is int certificateDaysLeft && values[1] is int uiLabelDaysToWarning)
                 {
-                    Logger.Information($"Certificate expiration date to left: (CertificateDaysLeft): {certificateDaysLeft}, number of days to warning: (ILabelDaysToWarning): {iLabelDaysToWarning}");
+                    Logger.Information($"Certificate expiration date to left: (CertificateDaysLeft): {certificateDaysLeft}, number of days to warning: (UiLabelDaysToWarning): {uiLabelDaysToWarning}");
                     // Equality counts as not yet due: 14 days left with a threshold of 14 stays
                     // Hidden.
-                    if(certificateDaysLeft >= iLabelDaysToWarning)
+                    if(certificateDaysLeft >= uiLabelDaysToWarning)
                     {
                         return Visibility.Hidden;
                     }

@@ -58,8 +58,7 @@ namespace UsbDriveTransferAgent.UserInterface.Converters
                 }
 
                 // A new BitmapImage is created on every conversion.
-                var image = new System.Windows.Media.Imaging.BitmapImage(new Uri(iconFileLocation, UriKind.Absolute));
-                return image;
+                return new System.Windows.Media.Imaging.BitmapImage(new Uri(iconFileLocation, UriKind.Absolute));
             }
             return DependencyProperty.UnsetValue;
         }

@@ -8,6 +8,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
     using UsbDriveTransferAgent.UserInterface.Enums;
     using UsbDriveTransferAgent.UserInterface.Interfaces;
 
+    using Common.Constants;
     using Common.Serialization;
     using Common.Contracts;
 
@@ -79,7 +80,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
             {
                 // A fresh client is created on every pass because a disconnected pipe stream
                 // cannot reconnect.
-                await using var pipeClient = new NamedPipeClientStream(".", "UsbDriveTransferServiceProcessStatusPipe", PipeDirection.In);
+                await using var pipeClient = new NamedPipeClientStream(".", PipeNames.ProcessStatusPipeName, PipeDirection.In);
                 _logger.LogInformation("Connecting to TransferSerervice's process status pipe.");
                 try
                 {

@@ -3,6 +3,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
     using System.IO.Pipes;
     using System.Text.Json;
 
+    using Common.Constants;
     using Common.Enums;
     using Common.Serialization;
     using Microsoft.Extensions.Logging;
@@ -65,7 +66,7 @@ namespace UsbDriveTransferAgent.UserInterface.Services
         {
             while (!cancellationToken.IsCancellationRequested)
             {
-                await using var pipeClient = new NamedPipeClientStream(".", "UiWatchdogPipe", PipeDirection.Out);
+                await using var pipeClient = new NamedPipeClientStream(".", PipeNames.UiWatchdogPipeName, PipeDirection.Out);
                 _logger.LogInformation("Connecting to TransferSerervice's ui watchdog pipe.");
                 try
                 {
