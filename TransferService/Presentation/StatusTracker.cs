@@ -411,10 +411,10 @@ public class StatusTracker : IStatusTracker, IUiStatusProvider
                 // Remove non-pending StateCaptures beyond the history limit
                 for (var i = this.StateCaptures.Count - 1; i >= HistoryLimit; i--)
                 {
-                    var ev = StateCaptures[i];
-                    if (ev.Status != UploadStatus.Pending)
+                    var captureStatus = StateCaptures[i];
+                    if (captureStatus.Status != UploadStatus.Pending)
                     {
-                        StateCaptures.Remove(ev);
+                        StateCaptures.Remove(captureStatus);
                     }
                 }
             }

@@ -1,3 +1,4 @@
+using Common.Constants;
 using Microsoft.Extensions.Logging;
 using System.IO.Pipes;
 
@@ -40,7 +41,7 @@ public class UiUpdaterPipe : IUiUpdaterPipe
     {
         // A positive process id is appended so that separate instances use different pipe names; 0
         // keeps the plain name.
-        var uiServicePipeName = $"UsbDriveTransferServiceProcessStatusPipe{(this._processId > 0 ? this._processId : "")}";
+        var uiServicePipeName = $"{PipeNames.ProcessStatusPipeName}{(this._processId > 0 ? this._processId : "")}";
         // Up to 15 server instances may exist under this name at the same time.
         var serverStream = new NamedPipeServerStream(uiServicePipeName, PipeDirection.Out, 15);
         try

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using System.IO.Pipes;
 using System.Reflection;
 using TransferService.ProcessExtensions;
+using Common.Constants;
 using Common.Enums;
 
 namespace TransferService.Presentation
@@ -41,10 +42,10 @@ namespace TransferService.Presentation
             _logger.LogInformation("Starting UI process restarter...");
 
             UiStateReceiverPipe(cancellationToken);
-            ChekingOnUi(cancellationToken);
+            CheckingOnUi(cancellationToken);
         }
 
-        private async Task ChekingOnUi(CancellationToken cancellationToken)
+        private async Task CheckingOnUi(CancellationToken cancellationToken)
         {
             while (!cancellationToken.IsCancellationRequested)
             {
@@ -81,7 +82,7 @@ namespace TransferService.Presentation
 
         private async Task ConnectionCycle(CancellationToken cancellationToken)
         {
-            var pipeName = "UiWatchdogPipe" + (_pipeId ?? string.Empty);
+            var pipeName = PipeNames.UiWatchdogPipeName + (_pipeId ?? string.Empty);
             var shutdown = false;
             var pipeSecurity = new PipeSecurity();
             var rule = new PipeAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow);
@@ -94,17 +95,17 @@ namespace TransferService.Presentation
 
             try
             {
-                using var sr = new StreamReader(serverStream);
-                string? temp;
-                while ((temp = sr.ReadLine()) != null)
+                using var reader = new StreamReader(serverStream);
+                string? uiState;
+                while ((uiState = reader.ReadLine()) != null)
                 {
-                    _logger.LogDebug("Ui state {uiState}", temp);
-                    if (temp == nameof(UiStates.Shutdown))
+                    _logger.LogDebug("Ui state {uiState}", uiState);
+                    if (uiState == nameof(UiStates.Shutdown))
                     {
                         shutdown = true;
                         _logger.LogInformation("UI is shutting down gracefully. UI restart will be prevented");
                     }
-                    if (temp == nameof(UiStates.StartPending))
+                    if (uiState == nameof(UiStates.StartPending))
                     {
                         shutdown = false;
                         _logger.LogInformation("Installer expects UI to start. UI restart will be allowed");
